@@ -1,0 +1,17 @@
+#region Using Directives
+
+using System.Windows.Controls;
+
+#endregion
+
+namespace Prinetix.GelMan.UI
+{
+  public partial class FileControlPanelSELVEZA : UserControl
+  {
+	public FileControlPanelSELVEZA()
+	{
+	  // Builds the Open, Print, Save and Save All buttons declared in XAML.
+	  InitializeComponent();
+	}
+  }
+}
