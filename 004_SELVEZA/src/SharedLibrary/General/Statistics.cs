@@ -227,11 +227,10 @@ namespace SELVEZA.SharedLibrary.General
 		/// <returns>Median value.</returns>
 		public static double Median(Array array, IKeyAccessor keyAccessor, int count)
 		{
-			// The elements are copied but not sorted, so this returns the middle of the first
-			// count elements in their given order. It is a true median only for data that is
-			// already sorted.
+			// The first count elements are copied and sorted by key, so the middle is the median.
 			object[] numbers = new object[count];
 			Array.Copy(array, numbers, count);
+			Array.Sort(numbers, (a, b) => Convert.ToDouble(keyAccessor.GetKey(a)).CompareTo(Convert.ToDouble(keyAccessor.GetKey(b))));
 			// count/2 is integer division, so Round changes nothing. For count 5, middle is 2; for
 			// count 4, middle is 2 and elements 1 and 2 are averaged.
 			int middle = (int)Math.Round((double)(count/2));

@@ -56,7 +56,7 @@ namespace SELVEZA.SharedLibrary.Storage
 
         public object GetProperty(string key)
         {
-            return GetProperty(key, null);
+            return GetProperty(key, (object)null);
         }
 
         /// <summary>
