@@ -457,10 +457,11 @@ namespace SELVEZA.Image
 			Width = sizeNew.Width;
 			Height = sizeNew.Height;
 			
-			// The cached pointer and header have to be read again, because the old ones refer to
-			// freed memory.
+			// The cached pointer, header and iterator have to be read again, because the old ones
+			// refer to freed memory.
 			bufferPointer = imageDescriptor.ImageBuff;
 			bitmapInfoHeader = (BITMAPINFOHEADER) Marshal.PtrToStructure(imageDescriptor.BitmapInfoHeader, typeof(BITMAPINFOHEADER));
+			dataIterator = new ImageDataIterator(this);
 			bufferExists = true;
 			DataChanged	= true;
 		}

@@ -46,12 +46,12 @@ namespace SELVEZA.Image
 	#region Protected Member Variables
 
 	/// <summary>
-	/// The defaults put blue at 0, red at 1, green at 2; Reset doubles these offsets for 2-byte
-	/// samples.
+	/// Byte offsets of the channels in a BGR pixel: blue 0, green 1, red 2; Reset doubles these
+	/// offsets for 2-byte samples.
 	/// </summary>
 	protected const UInt16 _constBlueIndex = 0;
-	protected const UInt16 _constGreenIndex = 2;
-	protected const UInt16 _constRedIndex = 1;
+	protected const UInt16 _constGreenIndex = 1;
+	protected const UInt16 _constRedIndex = 2;
 	protected const UInt16 _constGrayIndex = 0;
 
 	#region Image Information
@@ -343,9 +343,7 @@ namespace SELVEZA.Image
 		////////////////////////////////////////////////////////////////////////////////
 		unsafe protected IntPtr	CurrentRedDataRef () 
 	{
-		// Channel offsets count 16-bit steps here, on top of the doubling in Reset for 2-byte
-		// samples.
-		return new IntPtr((Int16 *) _theCurrentByte + _iRedIndex);
+		return new IntPtr(_theCurrentByte + _iRedIndex);
 	}
 
 		////////////////////////////////////////////////////////////////////////////////
@@ -355,7 +353,7 @@ namespace SELVEZA.Image
 		////////////////////////////////////////////////////////////////////////////////
 		unsafe protected IntPtr	CurrentGreenDataRef () 
 	{
-		return new IntPtr((Int16 *) _theCurrentByte + _iGreenIndex);
+		return new IntPtr(_theCurrentByte + _iGreenIndex);
 	}
 
 		////////////////////////////////////////////////////////////////////////////////
@@ -365,7 +363,7 @@ namespace SELVEZA.Image
 		////////////////////////////////////////////////////////////////////////////////
 		unsafe protected IntPtr	CurrentBlueDataRef () 
 	{
-		return new IntPtr((Int16 *) _theCurrentByte + _iBlueIndex);
+		return new IntPtr(_theCurrentByte + _iBlueIndex);
 	}
 	#endregion Protected Member Functions
 

@@ -79,7 +79,7 @@ namespace SELVEZA.Image
     {
         int Width { get; set; }
         int Height { get; set; }
-        nint Scan0 { get; }
+        System.IntPtr Scan0 { get; }
         uint BufferWidth { get; }
         uint BufferSize { get; }
         SELVEZA.Image.ColorOrderKind ColorOrder { get; }
@@ -101,8 +101,8 @@ namespace SELVEZA.Image
         SELVEZA.Image.IImage Load(string strFileName);
         SELVEZA.Image.IImage Load(System.IO.Stream theImageStream);
         SELVEZA.Image.IImage Load(byte[] theImageBuffer);
-        SELVEZA.Image.IImage Load(nint imageSource);
-        SELVEZA.Image.IImage CreateImageFromBuffer(System.Drawing.Size srcImageSize, int bitsPP, SELVEZA.Image.ImageKind imageKind, System.Drawing.Rectangle destROI, bool flipX, bool flipY, nint sourcePtr);
+        SELVEZA.Image.IImage Load(System.IntPtr imageSource);
+        SELVEZA.Image.IImage CreateImageFromBuffer(System.Drawing.Size srcImageSize, int bitsPP, SELVEZA.Image.ImageKind imageKind, System.Drawing.Rectangle destROI, bool flipX, bool flipY, System.IntPtr sourcePtr);
         SELVEZA.Image.IImage CreateImage(int Width, int Height, int bitsPP, SELVEZA.Image.ImageKind imageKind);
     }
     public interface IImageWriter

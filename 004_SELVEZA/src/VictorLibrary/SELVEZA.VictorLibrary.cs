@@ -6,7 +6,7 @@ namespace SELVEZA.VictorLibrary
     public struct BITMAPINFO
     {
         private BITMAPINFOHEADER InfoHeader;
-        private nint Colors;
+        private System.IntPtr Colors;
     }
     internal enum CRVAR
     {
@@ -88,22 +88,22 @@ namespace SELVEZA.VictorLibrary
         public byte bvalue;
     }
     /// <summary>
-    /// The nint fields hold addresses that only have meaning inside the process that created them.
+    /// The IntPtr fields hold addresses that only have meaning inside the process that created them.
     /// </summary>
     [System.Serializable]
     public struct ImageDesc
     {
-        public nint ImageBuff;
+        public System.IntPtr ImageBuff;
         public uint StartX;
         public uint StartY;
         public uint EndX;
         public uint EndY;
         public uint BuffWidth;
-        public nint Palette;
+        public System.IntPtr Palette;
         public int Colors;
         public int ImageType;
-        public nint BitmapInfoHeader;
-        public nint hBitmap;
+        public System.IntPtr BitmapInfoHeader;
+        public System.IntPtr hBitmap;
     }
     internal enum JColorSapce
     {

@@ -99,23 +99,33 @@ namespace SELVEZA.Image.Codec
 		#region Encode
 		public byte[] Encode(IImage image)
 		{
-			// Encoding treats the source as 16-bit gray. It is reduced to an 8-bit image of the
-			// same width and height before being compressed.
+			// A 16-bit gray source is reduced to an 8-bit image of the same width and height
+			// before being compressed; 8-bit gray and 24-bit colour images are compressed as
+			// they are.
 			ImageDesc imageData = (image.Data as ImageData).ImageDesc;
 
 			IntPtr jpegBuf = IntPtr.Zero;
 			ImageDesc destImage = new ImageDesc();
 			int result = 0;
 
+			if (image.BitsPerPixel == 16)
+			{
       result = VictorInvoke.SELVEZAVictor_allocimage(ref destImage, image.Width, image.Height, 8);
       if (result != 0)
         throw new ImageException("Couldn't allocate memory.");
 
       result = VictorInvoke.SELVEZAVictor_convertgray16to8(ref imageData, ref destImage);
-			if ( result != 0 )
-				throw new ImageException("Couldn't convert 16-bit to 8-bit.");
+				if ( result != 0 )
+				{
+					VictorInvoke.SELVEZAVictor_freeimage(ref destImage);
+					throw new ImageException("Couldn't convert 16-bit to 8-bit.");
+				}
 
       result = VictorInvoke.SELVEZAVictor_savejpgtobuffer(ref jpegBuf, ref destImage, quality);
+				VictorInvoke.SELVEZAVictor_freeimage(ref destImage);
+			}
+			else
+				result = VictorInvoke.SELVEZAVictor_savejpgtobuffer(ref jpegBuf, ref imageData, quality);
 
       if (result != 0)
         throw new ImageException("Couldn't save image to file.");

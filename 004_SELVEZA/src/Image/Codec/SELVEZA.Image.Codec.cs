@@ -6,12 +6,12 @@ namespace SELVEZA.Image.Codec
     /// </summary>
     internal interface IImageCodec
     {
-        SELVEZA.Image.Codec.ImageInfo ReadImageInfo(System.IO.Stream imageStream);
-        SELVEZA.Image.Codec.ImageInfo ReadImageInfo(byte[] imageBuffer);
-        SELVEZA.Image.Codec.ImageInfo ReadImageInfo(nint imageBuffer);
+        SELVEZA.Image.ImageInfo ReadImageInfo(System.IO.Stream imageStream);
+        SELVEZA.Image.ImageInfo ReadImageInfo(byte[] imageBuffer);
+        SELVEZA.Image.ImageInfo ReadImageInfo(System.IntPtr imageBuffer);
         byte[] Encode(SELVEZA.Image.IImage image);
         void Decode(System.IO.Stream imageStream, SELVEZA.Image.IImage image);
         void Decode(byte[] imageBuffer, SELVEZA.Image.IImage image);
-        void Decode(nint imageBuffer, SELVEZA.Image.IImage image);
+        void Decode(System.IntPtr imageBuffer, SELVEZA.Image.IImage image);
     }
 }

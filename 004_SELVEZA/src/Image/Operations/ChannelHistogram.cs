@@ -18,7 +18,7 @@ namespace SELVEZA.Image.Operations
         {
             // The sum has no overflow check, so very large images can wrap around.
             _iPixelCount = 0;
-            for (short i = 0; i < _iSize; i++)
+            for (int i = 0; i < _iSize; i++)
                 _iPixelCount += _arrCountTable[i];
         }
 
@@ -201,7 +201,7 @@ namespace SELVEZA.Image.Operations
         {
             get
             {
-                for (short i = 0; i < _iSize; i++)
+                for (int i = 0; i < _iSize; i++)
                     if (_arrCountTable[i] != 0)
                         return i;
 
