@@ -1316,7 +1316,7 @@ namespace Prinetix.GelMan.ViewModels
             {
               _Owner.EstimatedCaptureTime = imageChannels[channelIndx].CaptureFrames[0].ExposureTime;
             }
-            else if (imageChannels[channelIndx].SelectedExposureType == GelManExposureType.Multiple)
+            else if (imageChannels[channelIndx].SelectedExposureType == GelManExposureType.MultipleExposure)
             {
               _Owner.EstimatedCaptureTime = imageChannels[channelIndx].CaptureFrames[0].ExposureTime;
             }
@@ -1602,7 +1602,7 @@ namespace Prinetix.GelMan.ViewModels
       string prefixOfMultipleImages = String.Empty;
 
       // For a multiple exposure with more than one frame, the frame selector goes back to frame 1.
-      if (_Owner.SelectedApplication.SelectedImageChannel.SelectedExposureType == GelManExposureType.Multiple && _Owner.SelectedApplication.SelectedImageChannel.NumCaptureFrames > 1)
+      if (_Owner.SelectedApplication.SelectedImageChannel.SelectedExposureType == GelManExposureType.MultipleExposure && _Owner.SelectedApplication.SelectedImageChannel.NumCaptureFrames > 1)
       {
         _Owner.SelectedApplication.SelectedImageChannel.SelectedFrameNumber = 1;
       }
@@ -1720,7 +1720,7 @@ namespace Prinetix.GelMan.ViewModels
                           try
                           {
                             var reader = new ImageReader();
-                            _iImage = reader.CreateImageFromUshortBuffer(fsize, 16, ImageKind.Grey, irect, invert, isRGB, new System.IntPtr(ptrControlData));
+                            _iImage = reader.CreateImageFromUshortBuffer(fsize, 16, ImageKind.GrayScale, irect, invert, isRGB, new System.IntPtr(ptrControlData));
                           }
                           catch (Exception ex)
                           {
@@ -1812,7 +1812,7 @@ namespace Prinetix.GelMan.ViewModels
             {
               this.CumulativeSetIndex += 1;
             }
-            else if (capturedApplication.SelectedImageChannel.SelectedExposureType == GelManExposureType.Multiple)
+            else if (capturedApplication.SelectedImageChannel.SelectedExposureType == GelManExposureType.MultipleExposure)
             {
               this.MultipleSetIndex += 1;
             }
@@ -2056,7 +2056,7 @@ namespace Prinetix.GelMan.ViewModels
       IImage capturedImage = null;
       GelManApplication capturedApplication = null;
 
-      if (_Owner.SelectedApplication.SelectedImageChannel.SelectedExposureType == GelManExposureType.Multiple && _Owner.SelectedApplication.SelectedImageChannel.NumCaptureFrames > 1)
+      if (_Owner.SelectedApplication.SelectedImageChannel.SelectedExposureType == GelManExposureType.MultipleExposure && _Owner.SelectedApplication.SelectedImageChannel.NumCaptureFrames > 1)
       {
         _Owner.SelectedApplication.SelectedImageChannel.SelectedFrameNumber = 1;
       }
@@ -2141,7 +2141,7 @@ namespace Prinetix.GelMan.ViewModels
                         try
                         {
                           var reader = new ImageReader();
-                          _iImage = reader.CreateImageFromUshortBuffer(fsize, 16, ImageKind.Grey, irect, invert, isRGB, new System.IntPtr(ptrControlData));
+                          _iImage = reader.CreateImageFromUshortBuffer(fsize, 16, ImageKind.GrayScale, irect, invert, isRGB, new System.IntPtr(ptrControlData));
                         }
                         catch (Exception ex)
                         {
@@ -2218,7 +2218,7 @@ namespace Prinetix.GelMan.ViewModels
             {
               this.CumulativeSetIndex += 1;
             }
-            else if (capturedApplication.SelectedImageChannel.SelectedExposureType == GelManExposureType.Multiple)
+            else if (capturedApplication.SelectedImageChannel.SelectedExposureType == GelManExposureType.MultipleExposure)
             {
               this.MultipleSetIndex += 1;
             }
@@ -2767,7 +2767,7 @@ namespace Prinetix.GelMan.ViewModels
     /// Allows user to edit exposure time by click on the browswer
     /// of showing the image controls (image on the left & image on the right)
     /// </summary>
-    protected void ShowExposureEdit(object sender, MouseButtonEventArgs e)
+    public void ShowExposureEdit(object sender, MouseButtonEventArgs e)
     {
       if (this.Owner.GelManMode == GelManMode.DarkRoom)
       {

@@ -657,9 +657,6 @@ namespace Prinetix.GelMan.ViewModels
         public GelManSystemViewModel(IImagingSystemHost uiHost)
         {
             _UIHost = uiHost;
-            // Base configuration loading runs here, which reaches LoadConfigurationExtras before
-            // the child view models below exist.
-            base.Initialize(ApplicationName);
 
             _UserSettingsViewModel = new UserSettingsViewModel(this);
             _UserSettingsViewModel.Initialize();
@@ -676,6 +673,10 @@ namespace Prinetix.GelMan.ViewModels
             _DeleteFlatField = new DeleteFlatFieldViewModel(this);
             _ApplyMarkerViewModel = new ApplyMarkerViewModel(this);
             _SystemUtilitiesViewModel = new SystemUtilitiesViewModel(this);
+
+            // Base configuration loading runs last: LoadConfigurationExtras ends by selecting the
+            // first preset, which writes to the child view models above.
+            base.Initialize(ApplicationName);
         }
 
         public string GetLogginUserConfigPath(string loginUser)

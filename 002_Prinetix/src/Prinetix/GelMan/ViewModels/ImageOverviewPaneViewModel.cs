@@ -1,0 +1,46 @@
+using System.ComponentModel;
+using System.Windows.Media.Imaging;
+
+using Prinetix.WPF.Framework.Patterns;
+
+namespace Prinetix.GelMan.ViewModels
+{
+    /// <summary>
+    /// The overview pane: a thumbnail of the gallery's active image.
+    /// </summary>
+    public class ImageOverviewPaneViewModel : ViewModelBase
+    {
+        private MainWindowViewModel _Gallery;
+
+        public ImageOverviewPaneViewModel(MainWindowViewModel gallery)
+        {
+            _Gallery = gallery;
+            _Gallery.PropertyChanged += Gallery_PropertyChanged;
+        }
+
+        public ImageViewModel ActiveDocument
+        {
+            get
+            {
+                return _Gallery.ActiveDocument;
+            }
+        }
+
+        public BitmapSource ImageSource
+        {
+            get
+            {
+                return (_Gallery.ActiveDocument != null) ? _Gallery.ActiveDocument.ImageSource : null;
+            }
+        }
+
+        private void Gallery_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "ActiveDocument")
+            {
+                OnPropertyChanged("ActiveDocument");
+                OnPropertyChanged("ImageSource");
+            }
+        }
+    }
+}
