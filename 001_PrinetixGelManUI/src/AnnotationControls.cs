@@ -5,7 +5,8 @@ namespace Prinetix.GelMan.UI
     public partial class AnnotationControls : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML; none of the buttons get handlers here.
+        /// Code-behind only loads the XAML; its buttons are bound there to the AnnotationViewModel
+        /// commands (DataContext: MainWindowViewModel.Annotation).
         /// </summary>
         public AnnotationControls()
         {

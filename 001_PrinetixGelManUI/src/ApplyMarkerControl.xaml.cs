@@ -8,7 +8,8 @@ namespace Prinetix.GelMan.UI
     public partial class ApplyMarkerControl : UserControl
     {
         /// <summary>
-        /// Only loads the XAML layout; this code-behind holds no marker logic.
+        /// Only loads the XAML layout; it binds, from the document's ImageViewModel, to the system's
+        /// ApplyMarkerViewModel, which holds the marker logic.
         /// </summary>
         public ApplyMarkerControl()
         {

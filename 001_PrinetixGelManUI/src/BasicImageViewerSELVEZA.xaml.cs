@@ -166,7 +166,7 @@ namespace Prinetix.GelMan.UI
             var vm = (DarkRoomViewModel)this.DataContext;
             var scaleFactor = 1.0d;
             var minZoomFactor = 1.0;
-            // With no view model the stepped value is never stored, so the wheel has no effect.
+            // Without a view model there is no image, so the step has nothing to apply to.
             var maxZoomFactor = 2.0;
             if (vm != null)
             {
@@ -307,7 +307,9 @@ namespace Prinetix.GelMan.UI
 
                 // Zoom-to-fit is one-shot: IsZoomFit is cleared at the end, so later image updates
                 // keep the user's zoom.
-                if (vm.IsZoomFit && this.DisplayedImage.Source != null && vm.Owner.GelManMode == GelManMode.Image)
+                // The dark room shows this viewer too; without clearing IsZoomFit there, every new
+                // frame would undo the user's zoom.
+                if (vm.IsZoomFit && this.DisplayedImage.Source != null && (vm.Owner.GelManMode == GelManMode.Image || vm.Owner.GelManMode == GelManMode.DarkRoom))
                 {
                     double _imageWidth = 1.0;
                     if (vm != null)
@@ -348,12 +350,12 @@ namespace Prinetix.GelMan.UI
 
         /// <summary>
         /// Raised by the ZoomFactor TextBlock binding. The minimum zoom recentres the image; values
-        /// strictly between minimum and maximum zoom about the centre.
+        /// above it, up to and including the maximum, zoom about the centre.
         /// </summary>
         private void OnZoomUpdated(object sender, DataTransferEventArgs args)
         {
             var vm = (DarkRoomViewModel)this.DataContext;
-            if (vm != null && vm.Owner.GelManMode == GelManMode.Image && this.DisplayedImage.Source != null)
+            if (vm != null && (vm.Owner.GelManMode == GelManMode.Image || vm.Owner.GelManMode == GelManMode.DarkRoom) && this.DisplayedImage.Source != null)
             {
                 // Rounded to 10 places so 0.1 steps, which are inexact in binary floating point,
                 // still match the minimum.
@@ -378,7 +380,7 @@ namespace Prinetix.GelMan.UI
                     this.translateTransform.X = (canvasWidth - (imageWidth * zoomFactor)) / 2;
                     this.translateTransform.Y = (canvasHeight - (imageHeight * zoomFactor)) / 2;
                 }
-                else if (vm.BasicViewerZoomFactor < vm.BasicViewerMaximumZoom && vm.BasicViewerZoomFactor > vm.BasicViewerMinimumZoom)
+                else if (vm.BasicViewerZoomFactor <= vm.BasicViewerMaximumZoom && vm.BasicViewerZoomFactor > vm.BasicViewerMinimumZoom)
                 {
                     this.zoomInOut(vm.BasicViewerZoomFactor);
                 }

@@ -23,13 +23,18 @@ namespace Prinetix.GelMan.UI
         #region Private Methods
 
         /// <summary>
-        /// Fires on both show and hide, so the bar restarts from 0 each time visibility changes.
+        /// The bar is shown while the clearing runs (ShowClearRBIControl): showing it starts the bar
+        /// from 0, hiding it, when the clearing ends or is cancelled, stops it.
         /// </summary>
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // Clears any running animation first. The bar then fills from 0 to 100 over a fixed
-            // two minutes, driven by time alone.
+            // Clears any running animation first. While the clearing runs, the bar fills from 0 to
+            // 100 over two minutes, its usual length.
             this._ClearRBIProgBar.BeginAnimation(RangeBase.ValueProperty, null);
+            if (!(bool)e.NewValue)
+            {
+                return;
+            }
             var _duration = new Duration(TimeSpan.FromMinutes(2));
             var _doubleanimation = new DoubleAnimation(0, 100, _duration);
             this._ClearRBIProgBar.BeginAnimation(RangeBase.ValueProperty, _doubleanimation);

@@ -36,15 +36,42 @@ namespace Prinetix.GelMan.UI
             this.manageCustomer = new ManageCustomersViewModel();
             this.manageCustomer.Initialize();
             this.DataContext = this.manageCustomer;
+            this.UserPassword.Password = string.Empty;
+            // A created user clears the form's password, so the box is cleared with it.
+            ManageCustomersViewModel vm = this.manageCustomer;
+            vm.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "Password" && string.IsNullOrEmpty(vm.Password) && vm == this.manageCustomer && this.UserPassword.Password.Length > 0)
+                {
+                    this.UserPassword.Password = string.Empty;
+                }
+            };
         }
 
         public void SetLoggedInUserName(string loginUser)
         {
+            this.manageCustomer.LoggedInUser = loginUser;
         }
 
+        /// <summary>
+        /// Only an administrator creates users.
+        /// </summary>
         public void SetAdminPermission(string adminPermission)
         {
+            this.manageCustomer.IsAdmin = BaseViewContext.IsAdmin(adminPermission);
+            this.IsEnabled = this.manageCustomer.IsAdmin;
         }
         #endregion Public Methods
+
+        #region Private Methods
+
+        /// <summary>
+        /// A PasswordBox cannot be bound, so the typed password is handed to the view model here.
+        /// </summary>
+        private void UserPassword_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            this.manageCustomer.Password = this.UserPassword.Password;
+        }
+        #endregion Private Methods
     }
 }

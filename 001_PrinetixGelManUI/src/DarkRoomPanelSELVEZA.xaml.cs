@@ -29,6 +29,16 @@ namespace Prinetix.GelMan.UI
 			this.AddHandler(Keyboard.KeyDownEvent, new KeyEventHandler(HandleKeyDownEvent));
 		}
 
+		///<summary>A PasswordBox cannot be bound, so the typed support password goes to the view model here.</summary>
+		private void supportPassword_PasswordChanged(object sender, RoutedEventArgs e)
+		{
+			DarkRoomViewModel dvm = this.DataContext as DarkRoomViewModel;
+			if (dvm != null)
+			{
+				dvm.SupportPassword = this.supportPassword.Password;
+			}
+		}
+
 		///<summary>Handles the user's keypress events.</summary>
 		private void HandleKeyDownEvent(object sender, KeyEventArgs e)
 		{

@@ -12,8 +12,8 @@ namespace Prinetix.GelMan.UI
         #region Public Constructors
 
         /// <summary>
-        /// The IBaseView members below are empty. This view sets no data context and ignores the
-        /// user name and permission.
+        /// The IBaseView members below give this view the DeleteFlatFieldViewModel and enable it for
+        /// the Admin level only; the user name is not shown here.
         /// </summary>
         public DeleteFlatFieldControl()
         {
@@ -26,6 +26,7 @@ namespace Prinetix.GelMan.UI
 
         public void SetDataContext()
         {
+            this.DataContext = BaseViewContext.Find<DeleteFlatFieldViewModel>(this, s => s.DeleteFlatField);
         }
 
         public void SetLoggedInUserName(string loginUser)
@@ -34,6 +35,7 @@ namespace Prinetix.GelMan.UI
 
         public void SetAdminPermission(string adminPermission)
         {
+            this.IsEnabled = BaseViewContext.IsAdmin(adminPermission);
         }
 
         #endregion Public Methods

@@ -61,6 +61,7 @@ namespace Prinetix.GelMan.UI
         private void _btnAgreeButton_Click(object sender, RoutedEventArgs e)
         {
             _IsAcceptEULA = true;
+            _IsDoNotShowEULA = _DoNotShowEULAAgain.IsChecked == true;
             // ShowDialog returns true and the window closes.
             this.DialogResult = true;
         }

@@ -11,8 +11,8 @@ namespace Prinetix.GelMan.UI
 
         public EmissionFiltersEditControl()
         {
-            // These IBaseView members do nothing here, so calls through the shared view interface
-            // leave this control unchanged.
+            // The IBaseView members below give this control the EmissionFiltersEditViewModel
+            // (initialized before it binds) and enable it for the Admin level only.
             InitializeComponent();
         }
 
@@ -22,6 +22,13 @@ namespace Prinetix.GelMan.UI
 
         public void SetDataContext()
         {
+            var vm = BaseViewContext.Find<Prinetix.GelMan.ViewModels.EmissionFiltersEditViewModel>(this, s => s.EmissionFiltersEdit);
+            if (vm != null)
+            {
+                vm.Initialize();
+            }
+            this.DataContext = null;
+            this.DataContext = vm;
         }
 
         public void SetLoggedInUserName(string loginUser)
@@ -30,6 +37,7 @@ namespace Prinetix.GelMan.UI
 
         public void SetAdminPermission(string adminPermission)
         {
+            this.IsEnabled = BaseViewContext.IsAdmin(adminPermission);
         }
 
         #endregion

@@ -10,7 +10,7 @@ namespace Prinetix.GelMan.UI
         #region Public Constructors
 
         /// <summary>
-        /// Only loads the XAML; the toggle button gets no handler here.
+        /// Only loads the XAML; the marker toggle is bound there to the application's ShowMarkers.
         /// </summary>
         public ExposureAutoEditButtons()
         {

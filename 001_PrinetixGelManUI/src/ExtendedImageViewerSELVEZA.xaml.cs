@@ -8,6 +8,7 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 
 using Prinetix.Adorners;
 using Prinetix.GelMan.UI.Properties;
@@ -63,6 +64,13 @@ namespace Prinetix.GelMan.UI
 	// Element that currently carries the cropping adorner
 	private FrameworkElement _felCur;
 
+	// Annotation label being dragged, the mouse position (canvas) and label position (image) at the
+	// press, and whether it has moved yet
+	private AnnotationItem _dragItem;
+	private Point _dragStart;
+	private Point _dragOrigin;
+	private bool _dragMoved;
+
 	///<summary>Initializes a new instance of the ExtendedImageViewerSELVEZA class.</summary>
 	public ExtendedImageViewerSELVEZA()
 	{
@@ -79,6 +87,8 @@ namespace Prinetix.GelMan.UI
 
 		// Apply the transform to the image
 		DisplayedImage.RenderTransform = transformGroup;
+		// The annotation labels are placed in image pixels and follow the same pan and zoom.
+		_AnnotationLayer.RenderTransform = transformGroup;
 		//Attach all the events to the image.
 		DisplayedImage.MouseWheel += new MouseWheelEventHandler(image_MouseWheel);
 		DisplayedImage.MouseLeftButtonDown += new MouseButtonEventHandler(image_MouseLeftButtonDown);
@@ -248,6 +258,12 @@ namespace Prinetix.GelMan.UI
 	///<summary>Called when  Image is updated due to target update</summary>
 	private void OnImageUpdated(object sender, DataTransferEventArgs args)
 	{
+		// An image not yet fitted (it came after Loaded, or was cropped) is fitted now.
+		ImageViewModel imgVM = this.DataContext as ImageViewModel;
+		if (imgVM != null && imgVM.IsLoaded == false && DisplayedImage.Source != null)
+		{
+			_ExtendedViewerSELVEZA_Loaded(sender, null);
+		}
 	}
 
 	///<summary>Called when the Zoom level is updated due to target update</summary>
@@ -283,9 +299,8 @@ namespace Prinetix.GelMan.UI
 				}
 				else
 				{
-					// Strict bounds: a level exactly equal to MaximumZoom does not reach
-					// zoomInOut.
-					if (imgVM.ZoomLevel < imgVM.MaximumZoom && imgVM.ZoomLevel > imgVM.MinimumZoom)
+					// A level up to and including MaximumZoom reaches zoomInOut.
+					if (imgVM.ZoomLevel <= imgVM.MaximumZoom && imgVM.ZoomLevel > imgVM.MinimumZoom)
 					{
 						zoomInOut(imgVM.ZoomLevel);
 					}
@@ -349,6 +364,7 @@ namespace Prinetix.GelMan.UI
 		// A new delegate for the same method and instance removes the one added earlier.
 		_clp.CropChanged -= new RoutedEventHandler(CropChanged);
 		curAdornerLayer.Remove(_clp);
+		_felCur = null;
 	}
 	private void AddCropToElement(bool isZoom, FrameworkElement fel)
 	{
@@ -411,7 +427,20 @@ namespace Prinetix.GelMan.UI
 		}
 		else 
 		{
-			// Does nothing if no element holds a crop adorner.
+			// Turning the crop off crops the image to the rectangle shown, converted from image
+			// units to pixels. Does nothing if no element holds a crop adorner.
+			ImageViewModel imgVM = this.DataContext as ImageViewModel;
+			BitmapSource source = DisplayedImage.Source as BitmapSource;
+			if (_felCur != null && imgVM != null && source != null)
+			{
+				double sx = source.PixelWidth / source.Width;
+				double sy = source.PixelHeight / source.Height;
+				Rect pixels = new Rect(lastRcInterior.X * sx, lastRcInterior.Y * sy, lastRcInterior.Width * sx, lastRcInterior.Height * sy);
+				RemoveCropFromCur();
+				imgVM.IsLoaded = false;
+				imgVM.Owner.CropCommand.Execute(pixels);
+				return;
+			}
 			RemoveCropFromCur();
 		}
 	}
@@ -431,6 +460,43 @@ namespace Prinetix.GelMan.UI
 			_cropWidth.Text =  ((int)(rectNew.Right - rectNew.Left)).ToString();
 			_cropHeight.Text = ((int)(rectNew.Bottom - rectNew.Top)).ToString();
 		}
+	}
+
+	///<summary>A click selects or deselects an annotation label; dragging moves it.</summary>
+	private void Annotation_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+	{
+		FrameworkElement label = (FrameworkElement)sender;
+		_dragItem = (AnnotationItem)label.DataContext;
+		_dragItem.IsSelected = !_dragItem.IsSelected;
+		_dragStart = e.GetPosition(canvas);
+		_dragOrigin = new Point(_dragItem.X, _dragItem.Y);
+		_dragMoved = false;
+		label.CaptureMouse();
+		e.Handled = true;
+	}
+
+	private void Annotation_MouseMove(object sender, MouseEventArgs e)
+	{
+		if (_dragItem == null || !((FrameworkElement)sender).IsMouseCaptured)
+			return;
+		Vector delta = e.GetPosition(canvas) - _dragStart;
+		if (!_dragMoved)
+		{
+			if (delta.Length < 2)
+				return;
+			// The labels are recorded once per drag, so Undo puts the label back.
+			((ImageViewModel)this.DataContext).Owner.Annotation.BeginMove();
+			_dragItem.IsSelected = true;
+			_dragMoved = true;
+		}
+		_dragItem.X = _dragOrigin.X + delta.X / zoomTransform.ScaleX;
+		_dragItem.Y = _dragOrigin.Y + delta.Y / zoomTransform.ScaleY;
+	}
+
+	private void Annotation_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+	{
+		((FrameworkElement)sender).ReleaseMouseCapture();
+		_dragItem = null;
 	}
 
   }

@@ -10,7 +10,8 @@ namespace Prinetix.GelMan.UI
   {
 	public FileControlPanelSELVEZA()
 	{
-	  // Builds the Open, Print, Save and Save All buttons declared in XAML.
+	  // Builds the Open, Print, Save and Save All buttons declared in XAML; they run the gallery
+	  // view model's (MainWindowViewModel) file commands.
 	  InitializeComponent();
 	}
   }

@@ -11,12 +11,10 @@ using System.Reflection;
 using Microsoft.Win32;
 using AvalonDock;
 using AvalonDockMVVM;
-using Prinetix.Interfaces;
 using Prinetix.CameraLib;
 using Prinetix.WPF.Controls;
 using Prinetix.LevelsLogic;
 using Prinetix.GelMan.ViewModels;
-using Views = Prinetix.GelMan.ViewModels.Views;
 
 namespace Prinetix.GelMan.UI
 {
@@ -395,7 +393,7 @@ namespace Prinetix.GelMan.UI
         }
 
 
-        private void Window_Closing(object sender, CancelEventArgs e)
+        public void Window_Closing(object sender, CancelEventArgs e)
         {
             // A false result aborts the exit. The layout is saved only when the window really
             // closes.

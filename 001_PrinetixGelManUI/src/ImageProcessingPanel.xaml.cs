@@ -5,7 +5,6 @@ using System.Windows.Controls.Primitives;
 using Microsoft.Win32;
 using Prinetix.CameraLib;
 using Prinetix.GelMan.ViewModels;
-using Views = Prinetix.GelMan.ViewModels.Views;
 
 namespace Prinetix.GelMan.UI
 {

@@ -97,14 +97,16 @@ namespace Prinetix.GelMan.UI
                    numFrames = Convert.ToInt32(_ImageFrameCount.Text);
                 }
 
-                // The text boxes bind OneWay, so typed values reach the channel only here.
+                // The text boxes bind OneWay (keys set their text with SetCurrentValue, which keeps
+                // the binding), so typed values reach the channel only here.
                 // Minutes, seconds and frames are stored before the minimum check. Milliseconds
                 // are stored only after it passes, and a rejected entry keeps the panel open.
                 vm.Owner.SelectedApplication.SelectedImageChannel.TimeMinutes = timeMin;
                 vm.Owner.SelectedApplication.SelectedImageChannel.TimeSeconds = timeSec;
                 vm.Owner.SelectedApplication.SelectedImageChannel.NumCaptureFrames = numFrames;
-                // The minimum applies only when minutes and seconds are both 0.
-                if(timeMin == 0 && timeSec == 0 && timeMilli < vm.Owner.Camera.MinExposureTime)
+                // The minimum applies only when minutes and seconds are both 0. MinExposureTime is
+                // in seconds, so it is compared in milliseconds.
+                if(timeMin == 0 && timeSec == 0 && timeMilli < vm.Owner.Camera.MinExposureTime * 1000)
                 {
                     string _Text = "Exposure time too low";
                     string _Message = string.Format("Minimum exposure time is {0} milliseconds", (int)(vm.Owner.Camera.MinExposureTime * 1000));
@@ -119,6 +121,11 @@ namespace Prinetix.GelMan.UI
 
             if (clickedButton == _NumpadBack)
             {
+                // Before any field has been chosen there is nothing to delete.
+                if (_currentTextBox == null)
+                {
+                    return;
+                }
                 int selectionIndex = 0;
                 // With a selection, Back removes it. Without one, it removes the character before
                 // the caret, and with the caret at 0 it does nothing.
@@ -127,7 +134,7 @@ namespace Prinetix.GelMan.UI
                 if (!string.IsNullOrEmpty(selectedTextToDelete))
                 {
                     _currentUserInput = _currentTextBox.Text.Replace(selectedTextToDelete, "");
-                    _currentTextBox.Text = _currentUserInput;
+                    _currentTextBox.SetCurrentValue(TextBox.TextProperty, _currentUserInput);
                     _currentTextBox.SelectionStart += 1;
                     _currentTextBox.SelectionLength = 0;
                     return;
@@ -137,7 +144,7 @@ namespace Prinetix.GelMan.UI
                     // Example: "123" with the caret at 2 becomes "13" with the caret at 1.
                     selectionIndex = _currentTextBox.SelectionStart - 1;
                     _currentUserInput = _currentTextBox.Text.Remove(selectionIndex, 1);
-                    _currentTextBox.Text = _currentUserInput;
+                    _currentTextBox.SetCurrentValue(TextBox.TextProperty, _currentUserInput);
                     _currentTextBox.SelectionStart = selectionIndex;
                     _currentTextBox.SelectionLength = 0;
                     return;
@@ -189,11 +196,11 @@ namespace Prinetix.GelMan.UI
 
                 } else if(_currentTextBox.Text.Length >= _currentTextBox.MaxLength)
                 {
-                    vm.Owner.SelectedApplication.SelectedImageChannel.MaximumFrameNumerWaring = "Only Two digits are allowed, please select to overwrite or click Backspace.";
+                    vm.Owner.SelectedApplication.SelectedImageChannel.MaximumFrameNumerWaring = string.Format("Only {0} digits are allowed, please select to overwrite or click Backspace.", _currentTextBox.MaxLength);
                 }
                 if (isProceed)
                 {
-                    _currentTextBox.Text = _currentUserInput;
+                    _currentTextBox.SetCurrentValue(TextBox.TextProperty, _currentUserInput);
                     // After an overwrite, selectionIndexImage is still 0 and the caret lands at 1.
                     // Example: select-all on "45", then 7, gives "7" with the caret at 1.
                     _currentTextBox.SelectionStart = selectionIndexImage + 1;

@@ -27,12 +27,32 @@ namespace Prinetix.GelMan.UI
 
     private void WindowLoaded(object sender, EventArgs e)
     {
-        // configure user settings source
-        _UserSettings = new UserSettingsViewModel();
+        // configure user settings source: the main window's view model logs the user in; a panel
+        // shown on its own makes its own. Initialize reloads the users each time the panel shows.
+        var system = this.DataContext as GelManSystemViewModel;
+        _UserSettings = system != null ? system.UserSettings : new UserSettingsViewModel();
         _UserSettings.Initialize();
         var users = _UserSettings.UserProfiles;
          
         UserListBox.DataContext = _UserSettings;
+        // Back at login, also after a logout, the last password and error are gone.
+        _PasswordBox.Password = string.Empty;
+        _InvalidPassword.Visibility = Visibility.Hidden;
+    }
+
+    /// <summary>
+    /// Logs the chosen user in with the typed password (a PasswordBox cannot be bound); a wrong or
+    /// empty password, or no chosen user, shows the error.
+    /// </summary>
+    private void _btnLogin_Click(object sender, RoutedEventArgs e)
+    {
+        var user = UserListBox.SelectedItem as UserProfileViewModel;
+        bool loggedIn = user != null && _UserSettings.Login(user, _PasswordBox.Password);
+        _InvalidPassword.Visibility = loggedIn ? Visibility.Hidden : Visibility.Visible;
+        if (loggedIn)
+        {
+            _PasswordBox.Password = string.Empty;
+        }
     }
 
     private void _PasswordTextBox_GotFocus(object sender, RoutedEventArgs e)
@@ -72,8 +92,11 @@ namespace Prinetix.GelMan.UI
 
     private void _PasswordBox_LostFocus(object sender, RoutedEventArgs e)
     {
-      // Closes the touch keyboard by killing all TabTip processes, including ones this panel did
-      // not start.
+      // Closes the touch keyboard only when this panel started one (Windows 8); TabTip is closed
+      // by name, as the started process may hand over to another TabTip process.
+      if (this.virtualKeyboard == null)
+        return;
+      this.virtualKeyboard = null;
       int num = this.IsProcessRunning("TabTip") ? 1 : 0;
       if (this.osInfo.Version.Major != 6)
         return;

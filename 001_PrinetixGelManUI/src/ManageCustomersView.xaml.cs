@@ -63,6 +63,8 @@ namespace Prinetix.GelMan.UI
             // including null, clears it.
             checkadmin = (adminPermission == "Admin") ? true : false;
             manageCustomer.IsAdmin = checkadmin;
+            // Only an administrator manages the users.
+            this.UserList.IsEnabled = checkadmin;
 
         }
         #endregion

@@ -10,32 +10,8 @@ using System.Windows.Markup;
 using System.CodeDom.Compiler;
 namespace Prinetix.GelMan.UI
 {
-    public class ManualContrastControl : UserControl, IComponentConnector
+    public partial class ManualContrastControl : UserControl
     {
-        internal Grid BWGSliders;
-
-        internal Label BlackLabel;
-
-        internal TextBox _BlackValueTextBox;
-
-        internal Slider BlackBar;
-
-        internal Label WhiteLabel;
-
-        internal TextBox _WhiteValueTextBox;
-
-        internal Slider WhiteBar;
-
-        internal Label GammaLabel;
-
-        internal Prinetix.WPF.Controls.NumericTextBox _GammaValueTextBox;
-
-        internal Slider GammaBar;
-
-        internal Button _ResetContrastButton;
-
-        private bool _contentLoaded;
-
         public bool WhiteSliderValueChanged
         {
             get;
@@ -209,73 +185,6 @@ namespace Prinetix.GelMan.UI
         {
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("[^0-9]+");
             return !regex.IsMatch(text);
-        }
-
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (this._contentLoaded)
-            {
-                return;
-            }
-            this._contentLoaded = true;
-            Uri resourceLocator = new Uri("/Prinetix.GelMan.UI;component/controls/manualcontrastcontrol.xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocator);
-        }
-
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode, EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.BWGSliders = (Grid)target;
-                    return;
-                case 2:
-                    this.BlackLabel = (Label)target;
-                    return;
-                case 3:
-                    this._BlackValueTextBox = (TextBox)target;
-                    this._BlackValueTextBox.PreviewTextInput += new TextCompositionEventHandler(this.PreviewTextInput);
-                    this._BlackValueTextBox.KeyDown += new KeyEventHandler(this.OnKeyDownHandler);
-                    this._BlackValueTextBox.LostFocus += new RoutedEventHandler(this._BlackValueTextBox_LostFocus);
-                    return;
-                case 4:
-                    this.BlackBar = (Slider)target;
-                    this.BlackBar.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.BlackSlider_ValueChanged);
-                    return;
-                case 5:
-                    this.WhiteLabel = (Label)target;
-                    return;
-                case 6:
-                    this._WhiteValueTextBox = (TextBox)target;
-                    this._WhiteValueTextBox.PreviewTextInput += new TextCompositionEventHandler(this.PreviewTextInput);
-                    this._WhiteValueTextBox.KeyDown += new KeyEventHandler(this.OnKeyDownHandler);
-                    this._WhiteValueTextBox.LostFocus += new RoutedEventHandler(this._WhiteValueTextBox_LostFocus);
-                    return;
-                case 7:
-                    this.WhiteBar = (Slider)target;
-                    this.WhiteBar.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.WhiteSlider_ValueChanged);
-                    return;
-                case 8:
-                    this.GammaLabel = (Label)target;
-                    return;
-                case 9:
-                    this._GammaValueTextBox = (Prinetix.WPF.Controls.NumericTextBox)target;
-                    ((UIElement)this._GammaValueTextBox).KeyDown += new KeyEventHandler(this.OnKeyDownHandler);
-                    ((UIElement)this._GammaValueTextBox).LostFocus += new RoutedEventHandler(this._GammaValueTextBox_LostFocus);
-                    return;
-                case 10:
-                    this.GammaBar = (Slider)target;
-                    this.GammaBar.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.GammaSlider_ValueChanged);
-                    return;
-                case 11:
-                    this._ResetContrastButton = (Button)target;
-                    return;
-                default:
-                    this._contentLoaded = true;
-                    return;
-            }
         }
     }
 }

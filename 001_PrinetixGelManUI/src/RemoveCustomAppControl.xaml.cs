@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using Prinetix.Interfaces;
+using Prinetix.GelMan.ViewModels;
 
 namespace Prinetix.GelMan.UI
 {
@@ -28,6 +28,13 @@ namespace Prinetix.GelMan.UI
         /// </summary>
         public void SetDataContext()
         {
+            var vm = BaseViewContext.Find<RemoveCustomAppViewModel>(this, s => s.RemoveCustomApplication);
+            if (vm != null)
+            {
+                // The list shows the presets of the user now logged in.
+                vm.Refresh();
+            }
+            this.DataContext = vm;
         }
 
         /// <summary>
@@ -44,6 +51,7 @@ namespace Prinetix.GelMan.UI
         /// <param name="adminPermission"></param>
         public void SetAdminPermission(string adminPermission)
         {
+            this.IsEnabled = BaseViewContext.IsAdmin(adminPermission);
         }
     }
 }

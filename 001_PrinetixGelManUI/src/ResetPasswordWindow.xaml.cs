@@ -30,5 +30,21 @@ namespace Prinetix.GelMan.UI
             _ConfirmPasswordTextBox.Visibility = Visibility.Hidden;
             _ConfirmPasswordBox.Focus();
         }
+
+        /// <summary>
+        /// Sets the typed password on the chosen user; the window closes only when the two entries
+        /// are accepted.
+        /// </summary>
+        private void _ApplyPassword_Click(object sender, RoutedEventArgs e)
+        {
+            if (viewModel.ResetPassword(SelectedUser, _NewPasswordBox.Password, _ConfirmPasswordBox.Password))
+            {
+                this.DialogResult = true;
+            }
+            else
+            {
+                MessageBox.Show(this, "The passwords are empty or do not match.", "Reset Password");
+            }
+        }
     }
 }

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Prinetix.Interfaces;
+using Prinetix.GelMan.ViewModels;
 
 namespace Prinetix.GelMan.UI
 {
@@ -24,6 +24,14 @@ namespace Prinetix.GelMan.UI
         /// </summary>
         public void SetDataContext()
         {
+            var vm = BaseViewContext.Find<SendMailSettingsViewModel>(this, s => s.SendMailSettingsVM);
+            this.DataContext = vm;
+            // The saved password goes into the masked box, which cannot be bound.
+            if (vm != null && !string.IsNullOrEmpty(vm.Password))
+            {
+                _AuthenticationPwdBox.Password = vm.Password;
+                _AuthenticationPwdTextBox.Visibility = Visibility.Hidden;
+            }
         }
 
         /// <summary>
@@ -40,6 +48,7 @@ namespace Prinetix.GelMan.UI
         /// <param name="adminPermission"></param>
         public void SetAdminPermission(string adminPermission)
         {
+            this.IsEnabled = BaseViewContext.IsAdmin(adminPermission);
         }
 
         /// <summary>
@@ -56,6 +65,18 @@ namespace Prinetix.GelMan.UI
             // Focus is passed on so typed characters go into the masked PasswordBox and not into
             // the plain-text hint.
             _AuthenticationPwdBox.Focus();
+        }
+
+        /// <summary>
+        /// A PasswordBox cannot be bound, so the typed password is handed to the view model here.
+        /// </summary>
+        private void _AuthenticationPwdBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var vm = this.DataContext as SendMailSettingsViewModel;
+            if (vm != null)
+            {
+                vm.Password = _AuthenticationPwdBox.Password;
+            }
         }
     }
 }

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Prinetix.Interfaces;
+using Prinetix.GelMan.ViewModels;
 
 namespace Prinetix.GelMan.UI
 {
@@ -36,6 +36,7 @@ namespace Prinetix.GelMan.UI
         /// </summary>
         public void SetDataContext()
         {                                 
+            this.DataContext = BaseViewContext.Find<UserSettingsViewModel>(this, s => s.UserSettings);
         }
 
         /// <summary>
@@ -44,7 +45,19 @@ namespace Prinetix.GelMan.UI
         /// <param name="loginUser"></param>
         public void SetLoggedInUserName(string loginUser)
         {                       
-
+            // Fills the form with the logged-in user's stored settings.
+            var settings = BaseViewContext.Find<AdminSettingsViewModel>(this, s => s.Settings);
+            var vm = this.DataContext as UserSettingsViewModel;
+            if (settings == null || vm == null || settings.LoggedInUserProfile == null)
+            {
+                return;
+            }
+            settings.PopulateUserSettingsForm();
+            // The password boxes cannot be bound, so they get the password here.
+            _UserPasswordBox.Password = vm.UserPassword ?? string.Empty;
+            _UserConfirmPasswordBox.Password = vm.UserPassword ?? string.Empty;
+            _UserPasswordTextBox.Visibility = Visibility.Hidden;
+            _UserConfirmPasswordTextBox.Visibility = Visibility.Hidden;
         }
 
         /// <summary>
@@ -53,7 +66,8 @@ namespace Prinetix.GelMan.UI
         /// <param name="adminPermission"></param>
         public void SetAdminPermission(string adminPermission)
         {
-
+            // Every user edits their own settings; only an administrator creates users.
+            _btnCreateUser.IsEnabled = BaseViewContext.IsAdmin(adminPermission);
         }
 
         /// <summary>
@@ -85,6 +99,19 @@ namespace Prinetix.GelMan.UI
             _UserConfirmPasswordTextBox.Visibility = Visibility.Hidden;
             // Focus goes to the confirm box, which is the box compared against the first password.
             _UserConfirmPasswordBox.Focus();
+        }
+
+        /// <summary>
+        /// PasswordBoxes cannot be bound, so both typed passwords are handed to the view model here.
+        /// </summary>
+        private void _UserPasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var vm = this.DataContext as UserSettingsViewModel;
+            if (vm != null)
+            {
+                vm.UserPassword = _UserPasswordBox.Password;
+                vm.UserConfirmPassword = _UserConfirmPasswordBox.Password;
+            }
         }
     }
 }
