@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
+using Prinetix.GelMan.UI;
 
 namespace GelMan
 {
@@ -28,16 +29,35 @@ namespace GelMan
                 return;
             }
 
+            // The EULA is shown until a user agrees with "Do not show again" ticked. Explicit
+            // shutdown keeps the closing dialog from ending the program.
+            if (!GelMan.Properties.Settings.Default.DoNotShowEULA)
+            {
+                Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
+                EULAWindow eula = new EULAWindow();
+                eula.ShowDialog();
+                if (!eula.IsAcceptEULA)
+                {
+                    Application.Current.Shutdown();
+                    return;
+                }
+                GelMan.Properties.Settings.Default.DoNotShowEULA = eula.IsDoNotShowEULA;
+                GelMan.Properties.Settings.Default.Save();
+                Application.Current.ShutdownMode = ShutdownMode.OnLastWindowClose;
+            }
+
             try
             {
                 // Errors from building the main window are reported here, because the global
-                // handlers below are not attached yet.
+                // handlers below are not attached yet; the program then ends, having no window.
                 _MainWindow = new MainWindow();
                 Application.Current.MainWindow = _MainWindow;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message + "\n\nStack Tace:\n" + ex.StackTrace, "Error: Unhandled Application Exception", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                Application.Current.Shutdown();
+                return;
             }
 
             AppDomain.CurrentDomain.UnhandledException += AppDomainUnhandledExceptionHandler;

@@ -28,6 +28,7 @@ namespace GelMan
         private static Bitmap _latestFrame;
         private string _imagepath;
         private Thread _imgThread;
+        private Webcam _webcam;
 
         public CaptureAvatar()
         {
@@ -48,12 +49,19 @@ namespace GelMan
                 {
                     imgVideo.Source = Helper.LoadBitmap(pic);
                 }));                
+                pic.Dispose();
             };
         }
         
 
         private void InitializeWebCam()
         {
+            // The camera's frames are queued for the preview thread, which shows them in turn.
+            _webcam = new Webcam();
+            _webcam.NewFrame += frame => pictures.Add(frame);
+            _webcam.Start();
+            _imgThread = new Thread(UpdateScreen) { IsBackground = true };
+            _imgThread.Start();
         }
 
         public CaptureAvatar(string _imagepath)
@@ -68,6 +76,7 @@ namespace GelMan
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            _webcam.Stop();
             if (_imgThread != null)
             {
                 _imgThread.Abort();
