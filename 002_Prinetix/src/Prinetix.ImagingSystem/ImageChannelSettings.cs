@@ -103,6 +103,7 @@ namespace Prinetix.ImagingSystem
             set
             {
                 _SelectedExposureType = value;
+                IsAutoExposure = value == GelManExposureType.Auto;
                 OnPropertyChanged("SelectedExposureType");
                 OnPropertyChanged("IsNotManualExposure");
             }

@@ -44,7 +44,7 @@ namespace Prinetix.Imaging.Processing
             return result;
         }
 
-        internal static int MaxValue(IImage image)
+        public static int MaxValue(IImage image)
         {
             int bitsPerChannel = image.Kind == ImageKind.RGB ? image.BitsPerPixel / 3 : image.BitsPerPixel;
             return (1 << bitsPerChannel) - 1;

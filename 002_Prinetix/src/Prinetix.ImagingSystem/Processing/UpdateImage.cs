@@ -9,7 +9,8 @@ namespace Prinetix.Imaging.Processing
 {
     /// <summary>
     /// Renders an image for display as it was acquired: auto contrast stretches the levels
-    /// between the auto-levels black and white points of the histogram, GammaValue applies a gamma
+    /// between the auto-levels black and white points of the histogram, otherwise between
+    /// BlackValue and WhiteValue (at most the image's full scale); GammaValue applies a gamma
     /// curve, negative inverts the result and saturation marks full-scale pixels in red.
     /// </summary>
     public class UpdateImage
@@ -24,10 +25,7 @@ namespace Prinetix.Imaging.Processing
             if (acquireState.AutoContrast)
             {
                 var histogram = new ChannelHistogram(max + 1);
-                int[] counts = new int[max + 1];
-                for (int row = 0; row < height; row++)
-                    for (int col = 0; col < width; col++)
-                        counts[rgb ? Luminance(image, row, col) : image.GetData(row, col)]++;
+                int[] counts = LevelCounts(image);
                 for (int i = 0; i <= max; i++)
                     histogram[i] = counts[i];
                 int pixels = width * height;
@@ -37,9 +35,15 @@ namespace Prinetix.Imaging.Processing
                 while (level < max && sum + counts[level] <= below)
                     sum += counts[level++];
                 black = level;
-                if (white <= black)
-                    white = black + 1;
             }
+            else
+            {
+                double.TryParse(acquireState.BlackValue, NumberStyles.Float, CultureInfo.InvariantCulture, out black);
+                if (!double.TryParse(acquireState.WhiteValue, NumberStyles.Float, CultureInfo.InvariantCulture, out white) || white > max)
+                    white = max;
+            }
+            if (white <= black)
+                white = black + 1;
 
             double gamma;
             if (!double.TryParse(acquireState.GammaValue, NumberStyles.Float, CultureInfo.InvariantCulture, out gamma) || gamma <= 0)
@@ -94,6 +98,19 @@ namespace Prinetix.Imaging.Processing
                 bitmap.UnlockBits(data);
             }
             return bitmap;
+        }
+
+        /// <summary>
+        /// The number of pixels at each level 0..max of the image (luminance for RGB).
+        /// </summary>
+        public static int[] LevelCounts(IImage image)
+        {
+            bool rgb = image.Kind == ImageKind.RGB;
+            int[] counts = new int[ImageProcessingHelper.MaxValue(image) + 1];
+            for (int row = 0; row < image.Height; row++)
+                for (int col = 0; col < image.Width; col++)
+                    counts[rgb ? Luminance(image, row, col) : image.GetData(row, col)]++;
+            return counts;
         }
 
         private static int Luminance(IImage image, int row, int col)

@@ -815,6 +815,8 @@ namespace Prinetix.GelMan.ViewModels
       {
         _ShowFilterWheel = value;
         OnPropertyChanged("ShowFilterWheel");
+        // The wheel combo shows the selected channel's filter when it appears.
+        OnPropertyChanged("SelectedEmissionFilter");
       }
     }
 
@@ -2304,6 +2306,9 @@ namespace Prinetix.GelMan.ViewModels
                 }
 
                 _Owner.ImageGallerySELVEZA.NewFile(capturedImage, string.Empty);
+                // A copy is kept for Apply Marker, so closing the marker's document leaves it usable.
+                _Owner.MarkerImageList.Add((IImage)capturedImage.Clone());
+                _Owner.ApplyMarkerViewModel.ItemList.Add(capturedImage.FileName);
                 _Owner.LogMessage("New marker image document created.");
                 _Owner.GelManMode = GelManMode.ImageGallerySELVEZA;
                 this.EstimatedTimeRemaining = string.Empty;

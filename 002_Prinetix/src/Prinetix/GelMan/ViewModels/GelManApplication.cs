@@ -55,6 +55,13 @@ namespace Prinetix.GelMan.ViewModels
                 if (value != _BinningFactor)
                 {
                     _BinningFactor = value;
+                    // The channels take the profile's binning: the camera bins by
+                    // SelectedBinFactorType, the saved preset writes BinningFactor.
+                    foreach (ImageChannelSettings channel in new[] { _MonoImageChannel, _RedImageChannel, _GreenImageChannel, _BlueImageChannel })
+                    {
+                        channel.BinningFactor = value;
+                        channel.SelectedBinFactorType = value;
+                    }
                     this.OnPropertyChanged(nameof(BinningFactor));
                 }
             }
@@ -342,7 +349,7 @@ namespace Prinetix.GelMan.ViewModels
             // clones below. DefaultExposureType is left at its default.
             GelManApplication application = new GelManApplication(this._Owner);
             {
-                application.BinningFactor = new BinFactorType(this._BinningFactor);
+                application.BinningFactor = this._BinningFactor; // the option instance, so the binning combo finds it
                 application.MonoImageChannelViewModel = (ImageChannelSettings)this._MonoImageChannel.Clone();
                 application.RedImageChannelViewModel = (ImageChannelSettings)this._RedImageChannel.Clone();
                 application.GreenImageChannelViewModel = (ImageChannelSettings)this._GreenImageChannel.Clone();

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 
@@ -41,9 +42,11 @@ namespace Prinetix.GelMan.ViewModels
         private int _BlackValue;
         private int _WhiteValue;
         private double _GammaValue = 1.0;
+        private double[] _Histogram;
 
         private RelayCommand _ZoomInCommand;
         private RelayCommand _ZoomOutCommand;
+        private RelayCommand _ResetContrastCommand;
 
         public ImageViewModel(MainWindowViewModel owner, IImage image, string filePath, string documentName)
         {
@@ -54,7 +57,7 @@ namespace Prinetix.GelMan.ViewModels
 
             AcquireState state = AcquireState;
             _BlackValue = ParseInt(state.BlackValue, 0);
-            _WhiteValue = ParseInt(state.WhiteValue, (int)Math.Min(image.GetMaximumIntensity(), int.MaxValue));
+            _WhiteValue = Math.Min(ParseInt(state.WhiteValue, MaximumLevel), MaximumLevel);
             double gamma;
             _GammaValue = double.TryParse(state.GammaValue, NumberStyles.Float, CultureInfo.InvariantCulture, out gamma) ? gamma : 1.0;
         }
@@ -162,6 +165,25 @@ namespace Prinetix.GelMan.ViewModels
             UpdateImageSource();
         }
 
+        /// <summary>
+        /// Puts black, white and gamma back to the image's full range (0, MaximumLevel, 1) and re-renders.
+        /// </summary>
+        public ICommand ResetContrastCommand
+        {
+            get
+            {
+                if (_ResetContrastCommand == null)
+                    _ResetContrastCommand = new RelayCommand(p =>
+                    {
+                        BlackValue = 0;
+                        WhiteValue = MaximumLevel;
+                        GammaValue = 1.0;
+                        BlackWhiteGammaCommand();
+                    }, null);
+                return _ResetContrastCommand;
+            }
+        }
+
         public void ReleaseMemory()
         {
             _ImageSource = null;
@@ -170,6 +192,14 @@ namespace Prinetix.GelMan.ViewModels
                 _iImage.Dispose();
                 _iImage = null;
             }
+        }
+
+        /// <summary>
+        /// The image's full-scale level: 255 for 8-bit, 65535 for 16-bit data.
+        /// </summary>
+        public int MaximumLevel
+        {
+            get { return ImageProcessingHelper.MaxValue(_iImage); }
         }
 
         public int BlackValue
@@ -236,7 +266,33 @@ namespace Prinetix.GelMan.ViewModels
         public bool ShowHistogram
         {
             get { return _ShowHistogram; }
-            set { _ShowHistogram = value; OnPropertyChanged("ShowHistogram"); }
+            set
+            {
+                _ShowHistogram = value;
+                if (value && _iImage != null)
+                    Histogram = ComputeHistogram();
+                OnPropertyChanged("ShowHistogram");
+            }
+        }
+
+        /// <summary>
+        /// The image's levels in 256 bins, each as a percentage of the fullest bin; filled when
+        /// ShowHistogram turns on.
+        /// </summary>
+        public double[] Histogram
+        {
+            get { return _Histogram; }
+            private set { _Histogram = value; OnPropertyChanged("Histogram"); }
+        }
+
+        private double[] ComputeHistogram()
+        {
+            int[] counts = UpdateImage.LevelCounts(_iImage);
+            double[] bins = new double[256];
+            for (int v = 0; v < counts.Length; v++)
+                bins[(long)v * bins.Length / counts.Length] += counts[v];
+            double top = Math.Max(1.0, bins.Max());
+            return bins.Select(b => 100.0 * b / top).ToArray();
         }
 
         public bool IsMarkerApplied
