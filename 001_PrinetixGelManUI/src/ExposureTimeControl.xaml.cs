@@ -14,5 +14,17 @@ namespace Prinetix.GelMan.UI
 			// Builds the controls declared in the XAML, so it must run before any of them is used.
 			this.InitializeComponent();
 		}
+
+		/// <summary>
+		/// A click on the exposure time opens or closes the dark room's exposure edit panel.
+		/// </summary>
+		private void _ExposureTimeText_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+		{
+			DarkRoomViewModel vm = this.DataContext as DarkRoomViewModel;
+			if (vm != null)
+			{
+				vm.ShowExposureEdit(sender, e);
+			}
+		}
 	}
 }

@@ -107,8 +107,9 @@ namespace SELVEZA.Image
 
 
 
-            // The source file stays open for reading while the decoder pulls the frame, so it must
-            // outlive the encoder setup.
+            // The frame is decoded in full (OnLoad) while the source is open; the source is closed
+            // before the same path is rewritten.
+            TiffBitmapEncoder encoder = new TiffBitmapEncoder();
             using (FileStream stream = new FileStream(strFileName, FileMode.Open))
             {
                 BitmapMetadata meta = new BitmapMetadata("tiff");
@@ -121,18 +122,13 @@ namespace SELVEZA.Image
                 meta.SetQuery("/ifd/{ushort=40093}", Encoding.Unicode.GetBytes("SELVEZA".ToCharArray()));
                 meta.SetQuery("/ifd/{ushort=33432}", "Copyright 2011 ElleVel");
                 meta.SetQuery("/ifd/{ushort=37500}", bin);
-                // BitmapCacheOption.Default decodes lazily from the open stream, so the frame is
-                // still tied to it when saving.
-                TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.Default);
+                TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
                 BitmapFrame frame = BitmapFrame.Create(decoder.Frames[0], null, meta, decoder.ColorContexts);
-                TiffBitmapEncoder encoder = new TiffBitmapEncoder();
                 encoder.Frames.Add(frame);
-                // The same path is reopened with Create while the read stream is still open; this
-                // relies on the frame being readable at that point.
-                using (FileStream stream2 = new FileStream(strFileName, FileMode.Create))
-                {
-                    encoder.Save(stream2);
-                }
+            }
+            using (FileStream stream2 = new FileStream(strFileName, FileMode.Create))
+            {
+                encoder.Save(stream2);
             }
             return true;
         }

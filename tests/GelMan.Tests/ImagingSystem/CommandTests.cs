@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using Prinetix.CameraLib;
 using Prinetix.CommandLib;
 using Prinetix.GelMan.ViewModels;
+using Prinetix.Imaging.Processing;
 using Prinetix.ImagingSystem;
 using SELVEZA.Image;
 using Xunit;
@@ -44,6 +46,23 @@ namespace GelMan.Tests.ImagingSystem
         }
 
         [Fact]
+        public void SaturatedBandsStayAtFullScaleAndShowRed()
+        {
+            _System.Run(new ConnectCommand(_System.Dispatcher, _System.Camera, _System.ControlBoardSerialPort, true));
+            var cmd = Capture(_System.Channel("UV", 1, 8, GelManExposureType.Standard, 1.0));
+            _System.Run(cmd);
+            IImage image = cmd.CaptureImage[0];
+            int row = 0, col = 0;
+            for (int y = 0; y < image.Height; y++)
+                for (int x = 0; x < image.Width; x++)
+                    if (image.GetData(y, x) > image.GetData(row, col)) { row = y; col = x; }
+            // The bias is removed, but a pixel the readout saturated must stay saturated.
+            Assert.Equal(65535, image.GetData(row, col));
+            using (Bitmap shown = new UpdateImage().UpdateDisplayImage(image, new AcquireState { SaturationEnabled = true }))
+                Assert.Equal(Color.Red.ToArgb(), shown.GetPixel(col, row).ToArgb());
+        }
+
+        [Fact]
         public void CumulativeFramesAddUpAndMultipleFramesUseTheirOwnTimes()
         {
             _System.Run(new ConnectCommand(_System.Dispatcher, _System.Camera, _System.ControlBoardSerialPort, true));
@@ -68,6 +87,28 @@ namespace GelMan.Tests.ImagingSystem
             Assert.Equal(2, cmd.CaptureImage.Count);
             Assert.All(cmd.CaptureImage, i => Assert.Contains("Multiple", i.FileName));
             Assert.InRange(TestImagingSystem.Mean(cmd.CaptureImage[1], 8) / TestImagingSystem.Mean(cmd.CaptureImage[0], 8), 2.5, 3.5);
+        }
+
+        [Fact]
+        public void MarkerTakenUnderWhiteLightIsAveragedWithTheInvertedImage()
+        {
+            _System.Run(new ConnectCommand(_System.Dispatcher, _System.Camera, _System.ControlBoardSerialPort, true));
+            var channel = _System.Channel("UV", 1, 8, GelManExposureType.Standard, 0.2);
+            var marker = new MarkerCaptureCommand(_System.Dispatcher, _System.Camera, new List<ImageChannelSettings> { channel },
+                channel.CaptureFrames, 1, true, CorrectionType.Flat, true);
+            var capture = Capture(channel);
+            _System.Run(marker);
+            _System.Run(capture);
+            // As the dark room and the apply-marker view model join them.
+            IImage markerImage = ImageProcessingHelper.CropOverscanPixels(marker.CaptureImage.Single(), _System.CropRect[8]);
+            IImage image = ImageProcessingHelper.CropOverscanPixels(capture.CaptureImage.Single(), _System.CropRect[8]);
+            Assert.True(markerImage.IsMarkerImage);
+            Assert.Equal(image.Width, markerImage.Width);
+            Assert.InRange(TestImagingSystem.Mean(marker.CaptureImage[0], 8), 5000, 40000);
+            IImage inverted = ImageProcessingHelper.InvertImagePixels(image);
+            IImage average = new ImageArithmetic().Average(ref markerImage, ref inverted);
+            Assert.Equal((markerImage.GetData(10, 20) + 65535 - image.GetData(10, 20)) / 2, average.GetData(10, 20));
+            Assert.False(_System.ControlBoard.IsLightOn(3));
         }
 
         [Fact]

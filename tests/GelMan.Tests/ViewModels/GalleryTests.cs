@@ -43,8 +43,12 @@ namespace GelMan.Tests.ViewModels
                 Assert.False(doc.IsModified);
                 Assert.Equal(1234, doc.iImage.GetData(2, 3));
 
+                // The overview thumbnail follows the cropped image.
+                int thumbnailUpdates = 0;
+                gallery.ImageOverviewPane.PropertyChanged += (s, e) => thumbnailUpdates += e.PropertyName == "ImageSource" ? 1 : 0;
                 gallery.Crop(new Rectangle(1, 1, 4, 3));
                 Assert.True(doc.IsModified);
+                Assert.Equal(1, thumbnailUpdates);
                 Assert.False(gallery.OnApplicationClosing());
 
                 // Cancel keeps the modified document open.

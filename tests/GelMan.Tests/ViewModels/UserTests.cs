@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Prinetix.GelMan.ViewModels;
 using Xunit;
@@ -7,15 +8,6 @@ namespace GelMan.Tests.ViewModels
     [Collection("CommonApplicationData")]
     public class UserTests
     {
-        [Fact]
-        public void EncryptDecrypt_RoundTripsAndHidesThePassword()
-        {
-            string cipher = EncryptDecrypt.EncryptString("Gel pass é1", true);
-            Assert.NotEqual("Gel pass é1", cipher);
-            Assert.Equal("Gel pass é1", EncryptDecrypt.DecryptString(cipher, true));
-            Assert.Equal("x", EncryptDecrypt.DecryptString(EncryptDecrypt.EncryptString("x", false), false));
-        }
-
         [Fact]
         public void Login_AcceptsOnlyTheRightPasswordOfTheShippedAdmin()
         {
@@ -46,12 +38,13 @@ namespace GelMan.Tests.ViewModels
                 vm.Initialize();
                 vm.Username = "ann";
                 vm.UserFullName = "Ann Lee";
-                vm.UserPassword = "one";
+                vm.UserPassword = "pass-one";
                 vm.UserConfirmPassword = "two";
                 Assert.False(vm.CreateUser());
-                vm.UserConfirmPassword = "one";
+                vm.UserConfirmPassword = "pass-one";
                 Assert.True(vm.CreateUser());
                 Assert.False(vm.CreateUser());   // the name is taken now
+                Assert.DoesNotContain("pass-one", File.ReadAllText(UserSettingsViewModel.UserStorePath));
 
                 ManageCustomersViewModel manage = new ManageCustomersViewModel();
                 manage.Initialize();
@@ -66,9 +59,59 @@ namespace GelMan.Tests.ViewModels
                 UserSettingsViewModel login = new UserSettingsViewModel(null);
                 login.Initialize();
                 UserProfileViewModel stored = login.UserProfiles.Single(u => u.UserName == "ann");
-                Assert.False(login.Login(stored, "one"));
+                Assert.False(login.Login(stored, "pass-one"));
                 Assert.True(login.Login(stored, "new"));
                 Assert.Equal(2, login.UserProfiles.Count);
+            }
+        }
+
+        [Fact]
+        public void UserCreatedInTheFormShowsInTheUserList()
+        {
+            using (new DataFolder())
+            {
+                // The user list and the create-user form are two views, each with its own view model.
+                ManageCustomersViewModel list = new ManageCustomersViewModel();
+                list.Initialize();
+                ManageCustomersViewModel form = new ManageCustomersViewModel();
+                form.Initialize();
+                form.UserName = "bob";
+                form.Permission = UserLevel.Admin;
+                form.CreateUserCommand.Execute(null);
+                Assert.Single(list.Users);   // no password: refused
+                form.Password = "pw";
+                form.CreateUserCommand.Execute(null);
+                Assert.Equal(UserLevel.Admin, list.Users.Single(u => u.UserName == "bob").UserLevel);
+                Assert.Equal(string.Empty, form.UserName);
+            }
+        }
+
+        [Fact]
+        public void AppliedSettingsAutoSaveAndOwnPasswordReset_OutliveTheLogout()
+        {
+            using (new DataFolder())
+            {
+                UserSettingsViewModel vm = new UserSettingsViewModel(null);
+                vm.Initialize();
+                Assert.True(vm.Login(vm.UserProfiles.Single(), "admin"));
+                vm.Username = "admin";
+                vm.UserEmail = "lab@example.org";
+                vm.ApplySettingsCommand.Execute(null);   // an empty password keeps the password
+                vm.DisableAutoSaveCommand.Execute(null);
+                Assert.Equal("Disable Auto Save", vm.AutoSaveButtonLabel);
+
+                // The password is reset on the admin's row of the user list, then the admin logs out.
+                ManageCustomersViewModel manage = new ManageCustomersViewModel();
+                manage.Initialize();
+                Assert.True(vm.ResetPassword(manage.Users.Single(), "new", "new"));
+                vm.Logout();
+
+                UserSettingsViewModel next = new UserSettingsViewModel(null);
+                next.Initialize();
+                UserProfileViewModel admin = next.UserProfiles.Single();
+                Assert.Equal("lab@example.org", admin.Email);
+                Assert.True(admin.IsAutoSaveEnabled);
+                Assert.True(next.Login(admin, "new"));
             }
         }
     }

@@ -196,7 +196,8 @@ namespace Prinetix.ImagingSystem
         /// <summary>
         /// The frame with the readout bias removed and, for flat correction, multiplied by the
         /// mean of the channel's master flat over the flat's value at the same place on the
-        /// sensor. Without applyCorrection the raw values.
+        /// sensor. Pixels saturated in the readout stay at full scale. Without applyCorrection the
+        /// raw values.
         /// </summary>
         private double[] Correct(ImageChannelSettings channel, ushort[] data, int width, BinFactorType bin)
         {
@@ -210,7 +211,7 @@ namespace Prinetix.ImagingSystem
 
             double bias = CameraExposure.Bias(data, width, CameraExposure.OverscanRows(Owner, bin));
             for (int p = 0; p < data.Length; p++)
-                values[p] = Math.Max(0.0, data[p] - bias);
+                values[p] = data[p] >= CameraExposure.FullScale ? CameraExposure.FullScale : Math.Max(0.0, data[p] - bias);
 
             MasterFileViewModel flatFile;
             if (CorrectionOf(channel) != CorrectionType.Flat || Owner.MasterLibrary == null
@@ -236,7 +237,8 @@ namespace Prinetix.ImagingSystem
                 for (int x = 0; x < width; x++)
                 {
                     int fx = (int)((x + 0.5) * flat.Width / width);
-                    values[y * width + x] *= Math.Min(10.0, mean / Math.Max(1, flat.GetData(fy, fx)));
+                    if (data[y * width + x] < CameraExposure.FullScale)
+                        values[y * width + x] *= Math.Min(10.0, mean / Math.Max(1, flat.GetData(fy, fx)));
                 }
             }
             flat.Dispose();

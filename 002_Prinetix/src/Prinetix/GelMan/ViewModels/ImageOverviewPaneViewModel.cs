@@ -11,6 +11,7 @@ namespace Prinetix.GelMan.ViewModels
     public class ImageOverviewPaneViewModel : ViewModelBase
     {
         private MainWindowViewModel _Gallery;
+        private ImageViewModel _Document;
 
         public ImageOverviewPaneViewModel(MainWindowViewModel gallery)
         {
@@ -38,9 +39,21 @@ namespace Prinetix.GelMan.ViewModels
         {
             if (e.PropertyName == "ActiveDocument")
             {
+                // The thumbnail also follows each re-render of the active image (levels, crop).
+                if (_Document != null)
+                    _Document.PropertyChanged -= Document_PropertyChanged;
+                _Document = _Gallery.ActiveDocument;
+                if (_Document != null)
+                    _Document.PropertyChanged += Document_PropertyChanged;
                 OnPropertyChanged("ActiveDocument");
                 OnPropertyChanged("ImageSource");
             }
+        }
+
+        private void Document_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "ImageSource")
+                OnPropertyChanged("ImageSource");
         }
     }
 }

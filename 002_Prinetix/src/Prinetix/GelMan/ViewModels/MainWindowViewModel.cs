@@ -56,6 +56,13 @@ namespace Prinetix.GelMan.ViewModels
                 if (_ActiveDocument != value)
                 {
                     _ActiveDocument = value;
+                    // On the gallery page the display toggles show the state of the image now active.
+                    if (value != null && _Owner != null && _Owner.GelManMode == GelManMode.ImageGallerySELVEZA)
+                    {
+                        _Owner.ImageProcessing.EnableSaturation = value.AcquireState.SaturationEnabled;
+                        _Owner.ImageProcessing.EnableNegativeImage = value.AcquireState.NegativeDisplay;
+                        _Owner.ImageProcessing.EnableAutoContrast = value.AcquireState.AutoContrast;
+                    }
                     OnPropertyChanged("ActiveDocument");
                 }
             }

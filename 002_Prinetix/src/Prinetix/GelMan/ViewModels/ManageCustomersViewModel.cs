@@ -13,7 +13,9 @@ namespace Prinetix.GelMan.ViewModels
     /// </summary>
     public class ManageCustomersViewModel : ViewModelBase
     {
-        private ObservableCollection<UserProfileViewModel> _Users = new ObservableCollection<UserProfileViewModel>();
+        // One list for all instances: the user list and the create-user form are separate views,
+        // each with its own view model, and a created user must show in the list.
+        private static readonly ObservableCollection<UserProfileViewModel> _Users = new ObservableCollection<UserProfileViewModel>();
         private string _LoggedInUser = string.Empty;
         private bool _IsAdmin;
         private string _StatusMessage = string.Empty;
@@ -33,13 +35,14 @@ namespace Prinetix.GelMan.ViewModels
 
         public void Initialize()
         {
-            Users = UserSettingsViewModel.LoadUserProfiles();
+            _Users.Clear();
+            foreach (UserProfileViewModel user in UserSettingsViewModel.LoadUserProfiles())
+                _Users.Add(user);
         }
 
         public ObservableCollection<UserProfileViewModel> Users
         {
             get { return _Users; }
-            private set { _Users = value; OnPropertyChanged("Users"); }
         }
 
         public string LoggedInUser

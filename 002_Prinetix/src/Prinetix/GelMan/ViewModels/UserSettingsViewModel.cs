@@ -491,6 +491,10 @@ namespace Prinetix.GelMan.ViewModels
             }
             user.Password = EncryptDecrypt.EncryptString(newPassword, true);
             SaveUserProfile(user);
+            // The logged-in user is saved again at logout, so it must not keep the old password.
+            UserProfileViewModel current = FindUser(user.UserName);
+            if (current != null)
+                current.Password = user.Password;
             StatusMessage = "Password changed.";
             return true;
         }
