@@ -190,9 +190,16 @@ namespace SELVEZA.Image
 		// Function name	: ImageData8bPP::GetMaximumIntensity
 		// Description	    : Gets maximum intensity from pixel data
 		////////////////////////////////////////////////////////////////////////////////
-		public override uint GetMaximumIntensity()
+		public override unsafe uint GetMaximumIntensity()
 		{
-			throw new Exception("This operation is not implemented");
+			uint iMax = 0;
+			for (int row = 0; row < Height; row++)
+			{
+				byte* dataPtr = (byte*)bufferPointer.ToPointer() + row * BufferWidth;
+				for (int col = 0; col < Width; col++, dataPtr++)
+					iMax = (*dataPtr > iMax) ? *dataPtr : iMax;
+			}
+			return iMax;
 		}
 		#endregion
 

@@ -46,6 +46,17 @@ namespace GelMan.Tests.SelvezaImage
         [Theory]
         [InlineData(8)]
         [InlineData(16)]
+        public void MaximumIntensityIsTheLargestPixel(int bpp)
+        {
+            IImage image = Pixels.Pattern(bpp, 5, 4);
+            int top = bpp == 8 ? 250 : 60000;
+            image.SetData(top, 1, 2);
+            Assert.Equal((uint)top, image.GetMaximumIntensity());
+        }
+
+        [Theory]
+        [InlineData(8)]
+        [InlineData(16)]
         public void ResizeInterpolatesBetweenPixels(int bpp)
         {
             IImage image = Pixels.Pattern(bpp, 3, 3);

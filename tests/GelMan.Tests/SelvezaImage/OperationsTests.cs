@@ -95,5 +95,26 @@ namespace GelMan.Tests.SelvezaImage
             Assert.Equal(2.0, color.Gamma(Channels.ImageChannelGreen));
             Assert.Equal(1.0, color.Gamma(Channels.ImageChannelRed));
         }
+
+        [Fact]
+        public void ColorTonalAdjustmentsWithEqualValuesAreEqual()
+        {
+            ColorTonalAdjustment color = new ColorTonalAdjustment();
+            Assert.True(color.Equals(new ColorTonalAdjustment()));
+            color.SetGamma(2.0, Channels.ImageChannelGreen);
+            Assert.True(color.Equals(new ColorTonalAdjustment(color)));
+        }
+
+        [Fact]
+        public void CopyOverallToChannelsGivesEachChannelItsOwnValues()
+        {
+            ColorTonalAdjustment color = new ColorTonalAdjustment();
+            color.SetBlackWhite(0.1, 0.9);
+            color.CopyOverallToChannels();
+            color.SetBlackWhite(0.3, 0.8, Channels.ImageChannelRed);
+            Assert.Equal(0.3, color.Black(Channels.ImageChannelRed));
+            Assert.Equal(0.1, color.Black(Channels.ImageChannelGreen));
+            Assert.Equal(0.9, color.White(Channels.ImageChannelGreen));
+        }
     }
 }

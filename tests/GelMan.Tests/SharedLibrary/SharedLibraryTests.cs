@@ -44,6 +44,28 @@ namespace GelMan.Tests.SharedLibrary
         }
 
         [Fact]
+        public void ProfileReadsBackNumbersWrittenWithAnExponent()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            try
+            {
+                PrivateProfileManager writer = new PrivateProfileManager(path);
+                writer.SetProperty("Tiny", 1e-5);
+                writer.SetProperty("Huge", 1.5e20);
+                Assert.Equal(1e-5, writer.GetProperty("Tiny", 0.0));
+                writer.Save();
+
+                PrivateProfileManager reader = new PrivateProfileManager(path);
+                Assert.Equal(1e-5, reader.GetProperty("Tiny", 0.0));
+                Assert.Equal(1.5e20, reader.GetProperty("Huge", 0.0));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void ProfileRejectsOtherFileVersionAndUnknownNodes()
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
@@ -78,7 +100,7 @@ namespace GelMan.Tests.SharedLibrary
         }
 
         [Fact]
-        public void MatrixGrowsAndRoundTripsThroughXml()
+        public void MatrixGrowsAndRoundTripsThroughProfileFile()
         {
             Matrix matrix = new Matrix(2, 2, 0);
             matrix.SetData(1, 1, 5);
@@ -89,11 +111,20 @@ namespace GelMan.Tests.SharedLibrary
             Assert.Equal(new object[] { 0, 7, 8 }, matrix.GetRow(2));
             Assert.Equal(5, matrix.GetData(1, 2));
 
-            XmlDocument doc = new XmlDocument();
-            XmlElement holder = doc.CreateElement("XmlConvertableProperty");
-            holder.AppendChild(matrix.ToXmlElement(doc));
-            Matrix back = (Matrix)new Matrix(3, 3).FromXmlElement(holder);
-            Assert.Equal("8", back.GetData(2, 2).ToString());
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            try
+            {
+                PrivateProfileManager writer = new PrivateProfileManager(path);
+                writer.SetProperty("Grid", matrix);
+                writer.Save();
+                Matrix back = (Matrix)new PrivateProfileManager(path).GetProperty("Grid", new Matrix(3, 3));
+                Assert.Equal(new object[] { 0, 7, 8 }, back.GetRow(2));
+                Assert.Equal(5, back.GetData(1, 2));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         [Fact]
@@ -133,8 +164,25 @@ namespace GelMan.Tests.SharedLibrary
             Assert.False(General.IsNumber("3--5"));
             Assert.True(General.IsValidFileName("capture 01.tif"));
             Assert.False(General.IsValidFileName("a?b.tif"));
-            Assert.Equal("AB", General.Numeric2Character(28));
             Assert.Equal("12", General.RemoveChars("a1-b2"));
+        }
+
+        [Fact]
+        public void ASignAloneIsNoNumber()
+        {
+            Assert.False(General.IsNumber("-"));
+            Assert.True(General.IsNumber("-7"));
+        }
+
+        [Theory]
+        [InlineData(1, "A")]
+        [InlineData(26, "Z")]
+        [InlineData(27, "AA")]
+        [InlineData(28, "AB")]
+        [InlineData(52, "AZ")]
+        public void NumbersBecomeColumnLetters(int number, string letters)
+        {
+            Assert.Equal(letters, General.Numeric2Character(number));
         }
     }
 }

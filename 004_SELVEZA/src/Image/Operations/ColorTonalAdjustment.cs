@@ -1082,7 +1082,7 @@ namespace SELVEZA.Image.Operations
 			if(_bOverallChangeDistributed)
 			{
 				for(short i = 0; i < (int)Channels.ImageChannelMaxCount; i++)
-					_arrChannels[i] = (TonalAdjustment)this;
+					_arrChannels[i] = new TonalAdjustment(this);
 			}
 			else
 			{
@@ -1106,7 +1106,7 @@ namespace SELVEZA.Image.Operations
 			bool equalChannels = true;
 			for(short i = 0; i < (int)Channels.ImageChannelMaxCount; i++)
 			{
-				if(_arrChannels[i] != c._arrChannels[i])
+				if(!_arrChannels[i].Equals(c._arrChannels[i]))
 					equalChannels = false;
 			}
 

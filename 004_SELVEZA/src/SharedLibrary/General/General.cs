@@ -113,7 +113,7 @@ namespace SELVEZA.SharedLibrary.General
             Regex objTwoMinusPattern = new Regex("[0-9]*[-][0-9]*[-][0-9]*");
 
             String strValidRealPattern = @"^([-]|[.]|[-.]|[0-9])[0-9]*[.]*[0-9]+$";
-            String strValidIntegerPattern = @"^([-]|[0-9])[0-9]*$";
+            String strValidIntegerPattern = @"^[-]?[0-9]+$";
             Regex objNumberPattern =new Regex("(" + strValidRealPattern + ")|(" + strValidIntegerPattern + ")");
 
             return  !objNotNumberPattern.IsMatch(strNumber) &&
@@ -212,16 +212,16 @@ namespace SELVEZA.SharedLibrary.General
         #region Numeric to Character
 
         /// <summary>
-        /// Converts a number to letters, with 1 mapping to A; for example 28 gives "AB", because
-        /// count 1 becomes 'A' and residue 2 becomes 'B'. Each decimal digit of the count becomes
-        /// one letter, and a digit 0 becomes '@', as do multiples of 26 with no residue letter.
+        /// Converts a number to letters, with 1 mapping to A and 26 to Z; for example 28 gives "AB",
+        /// because count 1 becomes 'A' and residue 2 becomes 'B'. Each decimal digit of the count
+        /// becomes one letter, and a digit 0 becomes '@'.
         /// </summary>
         public static string Numeric2Character(int number)
         {
             string strNo = string.Empty;
 
-            int count = number / 26;
-            int residue = number % 26;
+            int count = (number - 1) / 26;
+            int residue = (number - 1) % 26 + 1;
 
             if (count != 0)
             {

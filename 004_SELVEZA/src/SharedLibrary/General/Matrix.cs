@@ -581,22 +581,8 @@ namespace SELVEZA.SharedLibrary.General
 		/// <returns>Object.</returns>
 		public virtual object FromXmlElement(XmlElement element)
 		{
-			string type;
-			Type t = this.GetType();
-			// The element name comes from the XmlType attribute when there is one, so it matches
-			// the name ToXmlElement writes.
-			XmlTypeAttribute xta = (XmlTypeAttribute)Attribute.GetCustomAttribute(t, typeof(XmlTypeAttribute));
-			if (xta != null)
-			{
-				type = xta.TypeName;
-			}
-			else
-			{
-				type = t.Name;
-			}
-			// The matrix element must be a child of the element passed in; if it is missing, root
-			// is null and the loop throws NullReferenceException.
-			XmlElement root = element[type];
+			// The element passed in is the matrix element that ToXmlElement writes.
+			XmlElement root = element;
 			// Rows are written into the existing grid with SetRow, so the document must have at
 			// most Rows rows, each with exactly Columns cells. The grid is not resized.
 			for (int r = 0; r < root.ChildNodes.Count; r++)

@@ -19,7 +19,7 @@ namespace SELVEZA.SharedLibrary.Storage
         private CultureInfo culture
             = CultureInfo.CreateSpecificCulture("en-GB");
         private NumberStyles numberStyle
-            = NumberStyles.Number;
+            = NumberStyles.Number | NumberStyles.AllowExponent;
 
         public PrivateProfile()
         {
