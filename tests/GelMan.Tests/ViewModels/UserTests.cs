@@ -114,5 +114,55 @@ namespace GelMan.Tests.ViewModels
                 Assert.True(next.Login(admin, "new"));
             }
         }
+
+        [Fact]
+        public void ApplySettingsAndAutoSave_WriteIntoTheLoggedInUserNotTheNamedOne()
+        {
+            using (new DataFolder())
+            {
+                UserSettingsViewModel admin = new UserSettingsViewModel(null);
+                admin.Initialize();
+                admin.Username = "ann";
+                admin.UserPassword = admin.UserConfirmPassword = "ann-pw";
+                Assert.True(admin.CreateUser());
+
+                UserSettingsViewModel vm = new UserSettingsViewModel(null);
+                vm.Initialize();
+                Assert.True(vm.Login(vm.UserProfiles.Single(u => u.UserName == "ann"), "ann-pw"));
+                vm.Username = "admin";   // typed into the User Name box
+                vm.UserPassword = vm.UserConfirmPassword = "taken";
+                Assert.True(vm.ApplySettings());
+                vm.ToggleAutoSave();
+
+                UserSettingsViewModel next = new UserSettingsViewModel(null);
+                next.Initialize();
+                Assert.False(next.Login(next.UserProfiles.Single(u => u.UserName == "admin"), "taken"));
+                Assert.False(next.UserProfiles.Single(u => u.UserName == "admin").IsAutoSaveEnabled);
+                Assert.True(next.UserProfiles.Single(u => u.UserName == "ann").IsAutoSaveEnabled);
+                Assert.True(next.Login(next.UserProfiles.Single(u => u.UserName == "ann"), "taken"));
+            }
+        }
+
+        [Fact]
+        public void OwnPasswordReset_IsNotUndoneByApplySettings()
+        {
+            using (new DataFolder())
+            {
+                UserSettingsViewModel vm = new UserSettingsViewModel(null);
+                vm.Initialize();
+                Assert.True(vm.Login(vm.UserProfiles.Single(), "admin"));
+                vm.Username = "admin";
+                vm.UserPassword = vm.UserConfirmPassword = "admin";   // the form shows the stored password
+
+                ManageCustomersViewModel manage = new ManageCustomersViewModel();
+                manage.Initialize();
+                Assert.True(vm.ResetPassword(manage.Users.Single(), "new", "new"));
+                Assert.True(vm.ApplySettings());
+
+                UserSettingsViewModel next = new UserSettingsViewModel(null);
+                next.Initialize();
+                Assert.True(next.Login(next.UserProfiles.Single(), "new"));
+            }
+        }
     }
 }

@@ -434,15 +434,15 @@ namespace Prinetix.GelMan.ViewModels
         }
 
         /// <summary>
-        /// Writes the form into the stored user named in the form. An empty password field keeps
-        /// the stored password.
+        /// Writes the form into the logged-in user; the User Name box serves Create User only. An
+        /// empty password field keeps the stored password.
         /// </summary>
         public bool ApplySettings()
         {
-            UserProfileViewModel user = FindUser(Username);
+            UserProfileViewModel user = (_Owner != null) ? _Owner.UserSettings.CurrentUser : CurrentUser;
             if (user == null)
             {
-                StatusMessage = "The user " + Username + " does not exist.";
+                StatusMessage = "No user is logged in.";
                 return false;
             }
             if (!string.IsNullOrEmpty(UserPassword) && UserPassword != UserConfirmPassword)
@@ -495,18 +495,22 @@ namespace Prinetix.GelMan.ViewModels
             UserProfileViewModel current = FindUser(user.UserName);
             if (current != null)
                 current.Password = user.Password;
+            // The form of the logged-in user holds the old password, which Apply Settings would write back.
+            UserSettingsViewModel form = (_Owner != null) ? _Owner.UserSettings : this;
+            if (current != null && current == form.CurrentUser)
+                form.UserPassword = form.UserConfirmPassword = newPassword;
             StatusMessage = "Password changed.";
             return true;
         }
 
         /// <summary>
-        /// Turns auto save off for the user in the form when it is on, else on, and stores it.
+        /// Turns auto save off for the logged-in user when it is on, else on, and stores it.
         /// </summary>
         public void ToggleAutoSave()
         {
             IsAutoSaveEnabled = !IsAutoSaveEnabled;
             AutoSaveButtonLabel = IsAutoSaveEnabled ? DisableAutoSaveLabel : EnableAutoSaveLabel;
-            UserProfileViewModel user = FindUser(Username);
+            UserProfileViewModel user = (_Owner != null) ? _Owner.UserSettings.CurrentUser : CurrentUser;
             if (user != null)
             {
                 user.IsAutoSaveEnabled = IsAutoSaveEnabled;
