@@ -1,7 +1,7 @@
 // Stands in for the third-party AvalonDock docking library's DockingManager: the documents are
 // shown as tabs (each with a close button that raises ApplicationCommands.Close with the document
-// as parameter), and the layout file records the tab strip side, the open documents and the
-// active one.
+// as parameter, and its own content view kept while the tab lives), and the layout file records
+// the tab strip side, the open documents and the active one.
 using System;
 using System.IO;
 using System.Linq;
@@ -46,6 +46,17 @@ namespace AvalonDock
                 header.AppendChild(close);
                 ItemTemplate = new DataTemplate { VisualTree = header };
             }
+        }
+
+        /// <summary>
+        /// Gives each document its own view, as the docking library does: the tab's content is a
+        /// ContentPresenter of the document, made once per tab, so selecting another tab shows
+        /// that tab's view instead of giving one shared view another DataContext.
+        /// </summary>
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.PrepareContainerForItemOverride(element, item);
+            ((TabItem)element).Content = new ContentPresenter { Content = item };
         }
 
         /// <summary>

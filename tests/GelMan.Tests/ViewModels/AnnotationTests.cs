@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Prinetix.GelMan.ViewModels;
 using SELVEZA.Image;
@@ -73,6 +74,33 @@ namespace GelMan.Tests.ViewModels
                 annotation.DoneCommand.Execute(null);
                 Assert.False(annotation.IsAnnotating);
                 Assert.DoesNotContain(annotation.Annotations, a => a.IsSelected);
+            }
+        }
+
+        [Fact]
+        public void Done_DrawsTheLabelsIntoTheImageAndMarksItModified()
+        {
+            using (new DataFolder())
+            {
+                MainWindowViewModel gallery = new MainWindowViewModel(null);
+                AnnotationViewModel annotation = gallery.Annotation;
+                OpenImage(gallery, "Gel");
+                ImageViewModel document = gallery.ActiveDocument;
+                document.IsModified = false;
+                IImage image = document.iImage;
+
+                // Labels "1" at (50, 10) and "2" at (150, 10), 20 pixels high.
+                annotation.LaneCount = 2;
+                annotation.FontSize = 20;
+                annotation.LanesCommand.Execute(null);
+                annotation.DoneCommand.Execute(null);
+
+                Func<int, int, bool> inked = (x, y) => Enumerable.Range(y, 20).Any(r => Enumerable.Range(x, 20).Any(c => image.GetData(r, c) > 0));
+                Assert.True(inked(50, 10));
+                Assert.True(inked(150, 10));
+                Assert.False(inked(90, 60));
+                Assert.True(document.IsModified);
+                Assert.Empty(annotation.Annotations);
             }
         }
     }

@@ -1,10 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Drawing.Text;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Windows.Input;
 
+using SELVEZA.Image;
+
+using Prinetix.Imaging.Processing;
 using Prinetix.WPF.Framework.Patterns;
 
 namespace Prinetix.GelMan.ViewModels
@@ -339,13 +346,66 @@ namespace Prinetix.GelMan.ViewModels
             }
         }
 
+        /// <summary>
+        /// Draws the labels into the active image at full scale, so they are saved, printed and
+        /// mailed with it, marks the document modified, re-renders its display and clears the
+        /// labels and their undo history.
+        /// </summary>
         public void Done()
         {
-            foreach (AnnotationItem item in Selected())
+            AnnotationSet set = CurrentSet();
+            if (set != null && set.Items.Count > 0)
             {
-                item.IsSelected = false;
+                ImageViewModel document = _Owner.ActiveDocument;
+                DrawLabels(document.iImage, set.Items);
+                document.IsModified = true;
+                document.UpdateImageSource();
+                set.Items.Clear();
+                set.History.Clear();
             }
             IsAnnotating = false;
+        }
+
+        /// <summary>
+        /// Renders the labels white on black into a bitmap of the image's size with System.Drawing
+        /// (GDI+ on Windows, libgdiplus under Mono) and blends each inked pixel towards the image's
+        /// full-scale level by its ink.
+        /// </summary>
+        private static void DrawLabels(IImage image, IEnumerable<AnnotationItem> items)
+        {
+            int width = image.Width, height = image.Height;
+            int max = ImageProcessingHelper.MaxValue(image);
+            using (Bitmap mask = new Bitmap(width, height, PixelFormat.Format24bppRgb))
+            {
+                using (Graphics graphics = Graphics.FromImage(mask))
+                {
+                    graphics.Clear(Color.Black);
+                    graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
+                    foreach (AnnotationItem item in items)
+                    {
+                        using (Font font = new Font(item.FontFamily, (float)item.FontSize, GraphicsUnit.Pixel))
+                        {
+                            graphics.DrawString(item.Text, font, Brushes.White, (float)item.X, (float)item.Y);
+                        }
+                    }
+                }
+                BitmapData data = mask.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+                byte[] ink = new byte[data.Stride * height];
+                Marshal.Copy(data.Scan0, ink, 0, ink.Length);
+                mask.UnlockBits(data);
+                for (int row = 0; row < height; row++)
+                {
+                    for (int col = 0; col < width; col++)
+                    {
+                        int a = ink[row * data.Stride + col * 3];
+                        if (a > 0)
+                        {
+                            int v = image.GetData(row, col);
+                            image.SetData(v + (max - v) * a / 255, row, col);
+                        }
+                    }
+                }
+            }
         }
 
         private AnnotationItem NewItem(string text, double x, double y)
