@@ -1,7 +1,7 @@
 // Stand-in for the cabinet's controller board that sits on the serial port: it keeps the filter
-// wheel, aperture and focus motor, light and fan state, answers position queries, and speaks the
-// same one-line text protocol the program sends over the port. The camera stand-in reads from it
-// how long each light was on during an exposure.
+// wheel, focus motor and light state, answers position queries, and speaks the same one-line text
+// protocol the program sends over the port. The camera stand-in reads from it how long each light
+// was on during an exposure.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,23 +10,20 @@ namespace Prinetix.CameraLib
 {
     public class ControllerBoard
     {
-        public const string Identity = "GELMAN CONTROLLER 1.0";
-        public const int FilterSlots = 6;
+        private const int FilterSlots = 6;
         public const int FocusMaxPosition = 200;
         public const int WhiteLEDPosition = 3;
+        /// <summary>Light key of the white LED's flashes (LED command), apart from its steady light.</summary>
+        public const int WhiteLEDFlash = -WhiteLEDPosition;
 
         private readonly object _Lock = new object();
         private int _FilterPosition = 1;
-        private int _AperturePosition;
         private int _FocusPosition = FocusMaxPosition / 2;
-        private bool _FanOn;
         // Per light position, the on intervals as UTC ticks; an open interval ends at long.MaxValue.
         private readonly Dictionary<int, List<long[]>> _LightIntervals = new Dictionary<int, List<long[]>>();
 
         public int FilterPosition { get { lock (_Lock) return _FilterPosition; } }
-        public int AperturePosition { get { lock (_Lock) return _AperturePosition; } }
         public int FocusPosition { get { lock (_Lock) return _FocusPosition; } }
-        public bool IsFanOn { get { lock (_Lock) return _FanOn; } }
 
         public bool IsLightOn(int position)
         {
@@ -70,7 +67,7 @@ namespace Prinetix.CameraLib
             {
                 switch (p[0])
                 {
-                    case "ID?": return Identity;
+                    case "ID?": return "GELMAN CONTROLLER 1.0";
                     case "FW?": return _FilterPosition.ToString(CultureInfo.InvariantCulture);
                     case "FW":
                         if (!hasArg || arg < 1 || arg > FilterSlots) return "ERR";
@@ -79,18 +76,15 @@ namespace Prinetix.CameraLib
                     case "FWHOME": _FilterPosition = 0; return "OK";
                     case "FWCW": _FilterPosition = _FilterPosition % FilterSlots + 1; return "OK";
                     case "FWCCW": _FilterPosition = _FilterPosition <= 1 ? FilterSlots : _FilterPosition - 1; return "OK";
-                    case "AP?": return _AperturePosition.ToString(CultureInfo.InvariantCulture);
                     case "AP":
                         if (!hasArg || arg < 0) return "ERR";
-                        _AperturePosition = arg;
                         return "OK";
                     case "FOCUS?": return _FocusPosition.ToString(CultureInfo.InvariantCulture);
                     case "FOCUSMAX?": return FocusMaxPosition.ToString(CultureInfo.InvariantCulture);
-                    case "FOCUS":
                     case "FOCUSCW":
                     case "FOCUSCCW":
                         if (!hasArg || arg < 0) return "ERR";
-                        int target = p[0] == "FOCUS" ? arg : p[0] == "FOCUSCW" ? _FocusPosition + arg : _FocusPosition - arg;
+                        int target = p[0] == "FOCUSCW" ? _FocusPosition + arg : _FocusPosition - arg;
                         _FocusPosition = Math.Max(0, Math.Min(FocusMaxPosition, target));
                         return "OK";
                     case "LIGHT":
@@ -104,12 +98,10 @@ namespace Prinetix.CameraLib
                     case "LED":
                         if (!hasArg || arg < 0) return "ERR";
                         long now = DateTime.UtcNow.Ticks;
-                        AddInterval(WhiteLEDPosition, now, now + arg * TimeSpan.TicksPerMillisecond);
+                        AddInterval(WhiteLEDFlash, now, now + arg * TimeSpan.TicksPerMillisecond);
                         return "OK";
-                    case "FAN?": return _FanOn ? "1" : "0";
                     case "FAN":
                         if (!hasArg) return "ERR";
-                        _FanOn = arg != 0;
                         return "OK";
                 }
             }

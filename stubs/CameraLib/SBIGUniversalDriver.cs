@@ -1,24 +1,22 @@
 // Stand-in for the SBIG universal camera driver (SBIGUDrv.dll) and its P/Invoke layer: the
-// command ids, error codes and parameter/result structs the program passes, and a driver entry
+// command ids, no-error code and parameter/result structs the program passes, and a driver entry
 // point that keeps the camera's fan, shutter and LED state and reports it back on a status query.
 using System;
 
 namespace Prinetix.CameraLib
 {
     /// <summary>
-    /// Driver command ids (values as the driver numbers them).
+    /// Driver command ids the program passes (by name; numbered in this stand-in's own order).
     /// </summary>
     public enum CameraCommand : ushort
     {
-        QUERY_COMMAND_STATUS = 12,
-        SBIG_MISCELLANEOUS_CONTROL = 13
+        QUERY_COMMAND_STATUS,
+        SBIG_MISCELLANEOUS_CONTROL
     }
 
     public enum CameraError : ushort
     {
-        CE_NO_ERROR = 0,
-        CE_UNKNOWN_COMMAND = 4,
-        CE_BAD_PARAMETER = 6
+        CE_NO_ERROR
     }
 
     public struct MiscellaneousControlParams
@@ -60,10 +58,10 @@ namespace Prinetix.CameraLib
                 {
                     case CameraCommand.QUERY_COMMAND_STATUS:
                         if (!(parameters is QueryCommandStatusParams) || resultsType != typeof(QueryCommandStatusResults))
-                            return CameraError.CE_BAD_PARAMETER;
+                            throw new ArgumentException("Bad parameters.", "parameters");
                         var query = (QueryCommandStatusParams)parameters;
                         if (query.command != (ushort)CameraCommand.SBIG_MISCELLANEOUS_CONTROL)
-                            return CameraError.CE_UNKNOWN_COMMAND;
+                            throw new ArgumentException("No status kept for this command.", "parameters");
                         CommandResults = new QueryCommandStatusResults
                         {
                             status = (ushort)((_Misc.fanEnable & 1) | ((_Misc.shutterCommand & 3) << 1) | ((_Misc.ledState & 3) << 3))
@@ -72,15 +70,15 @@ namespace Prinetix.CameraLib
 
                     case CameraCommand.SBIG_MISCELLANEOUS_CONTROL:
                         if (!(parameters is MiscellaneousControlParams))
-                            return CameraError.CE_BAD_PARAMETER;
+                            throw new ArgumentException("Bad parameters.", "parameters");
                         var misc = (MiscellaneousControlParams)parameters;
                         if (misc.fanEnable > 1 || misc.shutterCommand > 3 || misc.ledState > 3)
-                            return CameraError.CE_BAD_PARAMETER;
+                            throw new ArgumentException("Bad parameters.", "parameters");
                         _Misc = misc;
                         CommandResults = null;
                         return CameraError.CE_NO_ERROR;
                 }
-                return CameraError.CE_UNKNOWN_COMMAND;
+                throw new ArgumentException("Unknown command.", "command");
             }
         }
     }

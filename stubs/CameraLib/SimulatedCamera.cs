@@ -10,14 +10,17 @@ namespace Prinetix.CameraLib
 {
     public class SimulatedCamera : ICamera
     {
-        public const int SensorWidth = 2532;
-        public const int SensorHeight = 3552;
-        public const int OverscanRows = 200;
+        private const int SensorWidth = 2532;
+        private const int SensorHeight = 3552;
+        private const int OverscanRows = 200;
         /// <summary>Focus motor position at which the scene is sharp.</summary>
         public const int InFocusPosition = 120;
 
         private const double Bias = 300.0;
         private const double DarkRate = 2.0;        // counts per second per pixel
+        // A white LED flash (the board's LED command, driven at pulse current) is this many times as
+        // bright as the steady white LED, so the program's 70 ms flash exposes a 1x1 frame well.
+        private const double FlashGain = 50.0;
         private const double AmbientDegC = 25.0;
         private const double CoolerTimeConstant = 15.0; // seconds
         private const int Lanes = 8;
@@ -81,14 +84,15 @@ namespace Prinetix.CameraLib
 
             double blueSec = _Board.LightOnSeconds(1, start, end);
             double uvSec = _Board.LightOnSeconds(2, start, end);
-            double whiteSec = _Board.LightOnSeconds(ControllerBoard.WhiteLEDPosition, start, end);
+            double whiteSec = _Board.LightOnSeconds(ControllerBoard.WhiteLEDPosition, start, end)
+                + FlashGain * _Board.LightOnSeconds(ControllerBoard.WhiteLEDFlash, start, end);
             int filter = _Board.FilterPosition;
             double transmission = filter <= 1 ? 1.0 : 1.0 - 0.1 * (filter - 1);
             double blur = Math.Abs(_Board.FocusPosition - InFocusPosition) / (double)ControllerBoard.FocusMaxPosition * 0.03;
             double bandSigma = 0.006 + blur;
             double edge = 0.004 + blur;
             double area = hb * vb;
-            int overscan = OverscanRows / vb;
+            int overscan = (OverscanRows + vb - 1) / vb; // rounded up, as the program's crop table has it
             double sceneRows = SensorHeight - OverscanRows;
 
             // Separable scene: a per-column lane weight times a per-lane, per-row band profile.

@@ -10,9 +10,9 @@ namespace GelMan
 {
     public class Webcam
     {
-        public const int FrameWidth = 320;
-        public const int FrameHeight = 240;
-        public const int FramesPerSecond = 15;
+        private const int FrameWidth = 320;
+        private const int FrameHeight = 240;
+        private const int FramesPerSecond = 15;
 
         private static readonly Color[] Bars = { Color.White, Color.Yellow, Color.Cyan, Color.Lime,
             Color.Magenta, Color.Red, Color.Blue, Color.Black };
@@ -55,7 +55,7 @@ namespace GelMan
         /// <summary>
         /// Colour bars that scroll left to right, a ball bouncing across them and the frame number.
         /// </summary>
-        public static Bitmap RenderFrame(int frameNumber)
+        private static Bitmap RenderFrame(int frameNumber)
         {
             Bitmap frame = new Bitmap(FrameWidth, FrameHeight, PixelFormat.Format24bppRgb);
             using (Graphics g = Graphics.FromImage(frame))

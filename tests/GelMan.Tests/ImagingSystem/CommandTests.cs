@@ -224,9 +224,9 @@ namespace GelMan.Tests.ImagingSystem
         public void FocusCalibrationReturnsTheSharpestPosition()
         {
             _System.Run(new ConnectCommand(_System.Dispatcher, _System.Camera, _System.ControlBoardSerialPort, true));
-            var channel = _System.Channel("White LED", 1, 8, GelManExposureType.Standard, 0.12);
+            var channel = _System.Channel("White LED", 1, 1, GelManExposureType.Standard, 0.12);
             var cmd = new FocusCalibrationCommand(_System.Dispatcher, _System.Camera, channel);
-            // As the calibration view model drives it: one LED pulse per shutter opening.
+            // As the calibration view model drives it (1x1, 0.12 s): one 70 ms LED pulse per shutter opening.
             ShutterOpenedCallback pulse = null;
             pulse = () =>
             {

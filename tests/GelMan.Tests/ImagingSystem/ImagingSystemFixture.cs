@@ -25,7 +25,7 @@ namespace GelMan.Tests.ImagingSystem
             Initialize("OmegaLumG");
             _CropRect = new Rectangle[11];
             for (int n = 1; n <= 10; n++)
-                _CropRect[n] = new Rectangle(0, 200 / n, 2532 / n, 3352 / n);
+                _CropRect[n] = new Rectangle(0, (200 + n - 1) / n, 2532 / n, 3352 / n);
         }
 
         // Mono runs only one dispatcher per process, so all tests share this UI thread.
@@ -76,7 +76,7 @@ namespace GelMan.Tests.ImagingSystem
         /// </summary>
         public static double Mean(IImage image, int bins)
         {
-            Rectangle r = new Rectangle(0, 200 / bins, 2532 / bins, 3352 / bins);
+            Rectangle r = new Rectangle(0, (200 + bins - 1) / bins, 2532 / bins, 3352 / bins);
             double sum = 0;
             for (int y = r.Top; y < r.Bottom; y++)
                 for (int x = r.Left; x < r.Right; x++)
