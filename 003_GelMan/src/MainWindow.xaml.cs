@@ -57,7 +57,7 @@ namespace GelMan
 
         /// <summary>
         /// Entering Setup hands the settings pages the logged-in user; only "Admin" sees the
-        /// system pages (e-mail, filters, flat field, filter wheel).
+        /// system pages (e-mail, filters, flat field, focus calibration, filter wheel).
         /// </summary>
         private void ImagingSystem_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -67,7 +67,7 @@ namespace GelMan
             string user = ImagingSystem.Settings.UserName;
             string permission = ImagingSystem.Settings.UserPermission;
             foreach (IBaseView page in new IBaseView[] { _UserSettingsPage, _ManageCustomersPage, _CreateNewUserPage,
-                _RemoveCustomAppPage, _SendMailPage, _EmissionFiltersPage, _BuildFlatFieldPage, _DeleteFlatFieldPage, _FilterWheelPage })
+                _RemoveCustomAppPage, _SendMailPage, _EmissionFiltersPage, _BuildFlatFieldPage, _DeleteFlatFieldPage, _FocusCalibrationPage, _FilterWheelPage })
             {
                 page.SetDataContext();
                 page.SetLoggedInUserName(user);
@@ -75,7 +75,7 @@ namespace GelMan
             }
 
             Visibility adminPages = (permission == UserLevel.Admin.ToString()) ? Visibility.Visible : Visibility.Collapsed;
-            foreach (UIElement tab in new UIElement[] { _CreateNewUserPage, _EmailTab, _FiltersTab, _FlatFieldTab, _FilterWheelTab })
+            foreach (UIElement tab in new UIElement[] { _CreateNewUserPage, _EmailTab, _FiltersTab, _FlatFieldTab, _FocusCalibrationTab, _FilterWheelTab })
                 tab.Visibility = adminPages;
             UIElement selected = _SetupTabs.SelectedItem as UIElement;
             if (selected != null && selected.Visibility != Visibility.Visible)

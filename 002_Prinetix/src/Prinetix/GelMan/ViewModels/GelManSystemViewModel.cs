@@ -77,6 +77,7 @@ namespace Prinetix.GelMan.ViewModels
 
         private BuildFlatFieldViewModel _BuildFlatFieldViewModel;
         private DeleteFlatFieldViewModel _DeleteFlatField;
+        private FocusCalibrationViewModel _FocusCalibrationViewModel;
 
         private string _ChemiResolution = string.Empty;
         private bool _IsChemiApplication = false;
@@ -633,6 +634,17 @@ namespace Prinetix.GelMan.ViewModels
         }
 
         /// <summary>
+        /// Focus Calibration
+        /// </summary>
+        public FocusCalibrationViewModel FocusCalibration
+        {
+            get
+            {
+                return _FocusCalibrationViewModel;
+            }
+        }
+
+        /// <summary>
         /// Apply Markers to the Overlay
         /// </summary>        
         public ApplyMarkerViewModel ApplyMarkerViewModel
@@ -671,6 +683,7 @@ namespace Prinetix.GelMan.ViewModels
             _EmissionFiltersEdit = new EmissionFiltersEditViewModel(this);
             _BuildFlatFieldViewModel = new BuildFlatFieldViewModel(this);
             _DeleteFlatField = new DeleteFlatFieldViewModel(this);
+            _FocusCalibrationViewModel = new FocusCalibrationViewModel(this);
             _ApplyMarkerViewModel = new ApplyMarkerViewModel(this);
             _SystemUtilitiesViewModel = new SystemUtilitiesViewModel(this);
 
@@ -873,6 +886,21 @@ namespace Prinetix.GelMan.ViewModels
                 }
                 xApp.Attributes.Append(xAttr);
 
+                // Written only when set, as the loader reads them only when present.
+                if (gelManApp.SelectedImageChannel.SelectedApertureType != null)
+                {
+                    xAttr = doc.CreateAttribute("DefaultApertureType");
+                    xAttr.Value = gelManApp.SelectedImageChannel.SelectedApertureType.Position.ToString();
+                    xApp.Attributes.Append(xAttr);
+                }
+
+                if (gelManApp.SelectedImageChannel.SelectedTrayType != null)
+                {
+                    xAttr = doc.CreateAttribute("DefaultTrayType");
+                    xAttr.Value = gelManApp.SelectedImageChannel.SelectedTrayType.Position.ToString();
+                    xApp.Attributes.Append(xAttr);
+                }
+
                 xAttr = doc.CreateAttribute("ExposureTime");
                 xAttr.Value = gelManApp.SelectedImageChannel.ExposureTime.ToString();
                 xApp.Attributes.Append(xAttr);
@@ -1033,8 +1061,8 @@ namespace Prinetix.GelMan.ViewModels
             while (AppDef.MoveNext())
             {
                 SubSection = AppDef.Current;
-                // A failing attribute parse (bin mode, exposure type, filter position,
-                // ShowMarkers, NegateImage, AutoContrastImage) is logged, but the half-built
+                // A failing attribute parse (bin mode, exposure type, filter position, aperture,
+                // tray, ShowMarkers, NegateImage, AutoContrastImage) is logged, but the half-built
                 // gelApp is still added below because the add sits outside the try.
                 try
                 {
@@ -1066,6 +1094,9 @@ namespace Prinetix.GelMan.ViewModels
                     SetApplicationLightType(ImageChannel, sDefLightSource, sLightSource);
                     //Set Emission Filter type
                     SetApplicationFilterType(ImageChannel, sDefFilterPos, sDefFilterList);
+                    //Set Aperture and Tray type (the focus calibration finds presets by these)
+                    SetApplicationApertureType(ImageChannel, SubSection.GetAttribute("DefaultApertureType", ""));
+                    SetApplicationTrayType(ImageChannel, SubSection.GetAttribute("DefaultTrayType", ""));
 
                     try
                     {
@@ -1524,7 +1555,7 @@ namespace Prinetix.GelMan.ViewModels
 
             // Thrown only when the tray value is present but matches no option.
             if (imageChannel.SelectedTrayType == null)
-                throw new Exception(string.Format("Application aperture type not defined: {0}", defPosition));
+                throw new Exception(string.Format("Application tray type not defined: {0}", defPosition));
         }
 
         private void SetApplicationFilterType(ImageChannelSettings imageChannel, string defFilterPos, string filterPositions)
