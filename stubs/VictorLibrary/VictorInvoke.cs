@@ -355,15 +355,9 @@ namespace SELVEZA.VictorLibrary
             {
                 if (tif == null)
                     return BadTiff;
-                t.ByteOrder = tif.IsBigEndian() ? 0x4D4Du : 0x4949u;
                 t.Width = (uint)Field(tif, TiffTag.IMAGEWIDTH, 0);
                 t.Length = (uint)Field(tif, TiffTag.IMAGELENGTH, 0);
-                t.BitsPerSample = (uint)Field(tif, TiffTag.BITSPERSAMPLE, 1);
-                t.Compression = (uint)Field(tif, TiffTag.COMPRESSION, 1);
-                t.SamplesPerPixel = (uint)Field(tif, TiffTag.SAMPLESPERPIXEL, 1);
-                t.PhotoInterpretation = (uint)Field(tif, TiffTag.PHOTOMETRIC, 1);
-                t.PlanarConfiguration = (uint)Field(tif, TiffTag.PLANARCONFIG, 1);
-                t.VictorBitCount = (int)(t.BitsPerSample * t.SamplesPerPixel);
+                t.VictorBitCount = Field(tif, TiffTag.BITSPERSAMPLE, 1) * Field(tif, TiffTag.SAMPLESPERPIXEL, 1);
                 return NoError;
             }
         }
@@ -664,11 +658,9 @@ namespace SELVEZA.VictorLibrary
                 jpeg_decompress_struct j = OpenJpeg(data);
                 if (j == null)
                     return NotJpeg;
-                info.FileType = 0;
                 info.Width = (uint)j.Image_width;
                 info.Length = (uint)j.Image_height;
                 info.NoOfComponents = (uint)j.Num_components;
-                info.Precision = (uint)j.Data_precision;
                 info.VictorBitCount = j.Num_components == 1 ? 8 : 24;
                 return NoError;
             }

@@ -48,14 +48,6 @@ namespace Prinetix.ImagingSystem
             VerticalBins = 1;
         }
 
-        public BinFactorType(BinFactorType other)
-        {
-            Position = other.Position;
-            DisplayName = other.DisplayName;
-            HorizontalBins = other.HorizontalBins;
-            VerticalBins = other.VerticalBins;
-        }
-
         public int Position { get; set; }
         public string DisplayName { get; set; }
         public int HorizontalBins { get; set; }

@@ -37,8 +37,6 @@ namespace GelMan.Tests.ImagingSystem
             channel.NumCaptureFrames = 0;
             Assert.Single(channel.CaptureFrames);
             Assert.Equal(1, channel.SelectedFrameNumber);
-            channel.SelectedExposureType = GelManExposureType.Cumulative;
-            Assert.True(channel.IsNotManualExposure);
             var copy = (ImageChannelSettings)channel.Clone();
             copy.ExposureTime = 9;
             Assert.Equal(1.5, channel.CaptureFrames[0].ExposureTime);

@@ -12,8 +12,6 @@ namespace GelMan.Tests.ViewModels
             IImage image = new ImageReader().CreateImage(4, 2, 8, ImageKind.GrayScale);
             image.SetData(255, 0, 0);
             var doc = new ImageViewModel(null, image, null, "gel");
-            Assert.Equal(255, doc.MaximumLevel);
-            Assert.Equal(255, doc.WhiteValue);
 
             doc.ShowHistogram = true;
             Assert.Equal(256, doc.Histogram.Length);

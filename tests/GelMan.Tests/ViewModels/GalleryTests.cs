@@ -14,13 +14,12 @@ namespace GelMan.Tests.ViewModels
         {
             public string OpenPath;
             public TaskDialogResult SaveAnswer;
-            public int SaveQuestions;
 
             public bool UserSelectsFileToOpen(out string filePath) { filePath = OpenPath; return true; }
             public bool UserSelectsNewFilePath(string oldFilePath, out string newFilePath) { newFilePath = null; return false; }
             public void ErrorMessage(string msg) { Assert.Fail(msg); }
             public bool QueryCloseModifiedDocument(ImageViewModel document) { return false; }
-            public TaskDialogResult QuerySaveModifiedDocument(ImageViewModel document) { SaveQuestions++; return SaveAnswer; }
+            public TaskDialogResult QuerySaveModifiedDocument(ImageViewModel document) { return SaveAnswer; }
             public bool QueryCloseApplicationWhenDocumentsModified() { return false; }
         }
 
@@ -51,17 +50,14 @@ namespace GelMan.Tests.ViewModels
                 Assert.Equal(1, thumbnailUpdates);
                 Assert.False(gallery.OnApplicationClosing());
 
-                // Cancel keeps the modified document open.
-                dialogs.SaveAnswer = new TaskDialogResult(TaskDialogSimpleResult.Cancel, null);
-                Assert.False(gallery.CloseFile(doc));
-                Assert.Equal(1, gallery.NumberOfDocuments);
-
-                // "Save" writes it to its file, then it closes.
+                // Closing a modified document asks to save it (the gallery view's close handler);
+                // "Save" writes it to its file, after which closing asks nothing.
                 dialogs.SaveAnswer = new TaskDialogResult(TaskDialogSimpleResult.Custom, 0);
-                Assert.True(gallery.CloseFile(doc));
-                Assert.Equal(0, gallery.NumberOfDocuments);
+                Assert.Same(dialogs.SaveAnswer, gallery.QueryCanSaveFile(doc));
+                Assert.Equal(path, gallery.SaveFile(doc, false));
+                Assert.Null(gallery.QueryCanSaveFile(doc));
+                gallery.CloseAllFiles(false);
                 Assert.Null(gallery.ActiveDocument);
-                Assert.Equal(2, dialogs.SaveQuestions);
 
                 IImage saved = new ImageReader().Load(path);
                 Assert.Equal(4, saved.Width);

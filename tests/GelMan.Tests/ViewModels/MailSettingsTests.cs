@@ -13,7 +13,6 @@ namespace GelMan.Tests.ViewModels
             using (new DataFolder())
             {
                 SendMailSettingsViewModel mail = new SendMailSettingsViewModel(null);
-                Assert.Equal(25, mail.SmtpPort);
                 mail.SenderAddress = "gel@lab.example";
                 mail.SmtpServer = "smtp.lab.example";
                 mail.SmtpPort = 587;

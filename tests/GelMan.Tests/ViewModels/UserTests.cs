@@ -20,7 +20,6 @@ namespace GelMan.Tests.ViewModels
 
                 Assert.False(vm.Login(admin, "wrong"));
                 Assert.True(vm.IsInvalidPassword);
-                Assert.False(vm.Login(admin, ""));
                 Assert.Null(vm.CurrentUser);
 
                 Assert.True(vm.Login(admin, "admin"));

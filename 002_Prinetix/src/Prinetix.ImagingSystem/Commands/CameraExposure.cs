@@ -68,11 +68,8 @@ namespace Prinetix.ImagingSystem
         public static int HighLevel(ushort[] data, int width, int overscanRows, double fraction)
         {
             var histogram = new ChannelHistogram(FullScale + 1);
-            int[] counts = new int[FullScale + 1];
             for (int i = overscanRows * width; i < data.Length; i++)
-                counts[data[i]]++;
-            for (int i = 0; i <= FullScale; i++)
-                histogram[i] = counts[i];
+                histogram[data[i]]++;
             int above = (int)((data.Length - overscanRows * width) * fraction);
             return histogram.FindLevel(ref above);
         }

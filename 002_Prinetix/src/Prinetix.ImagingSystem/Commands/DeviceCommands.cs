@@ -153,11 +153,8 @@ namespace Prinetix.ImagingSystem
             _Camera = camera;
             _Channel = channel;
             _MasterLocation = masterLocation;
-            IsChemiApplication = isChemiApplication;
             _IsFlashLED = isFlashLED;
         }
-
-        public bool IsChemiApplication { get; private set; }
 
         /// <summary>
         /// The file written, once completed.

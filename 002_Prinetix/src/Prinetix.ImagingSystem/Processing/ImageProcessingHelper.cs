@@ -22,25 +22,8 @@ namespace Prinetix.Imaging.Processing
         /// </summary>
         public static IImage InvertImagePixels(IImage image)
         {
-            IImage result = new ImageReader().CreateImage(image.Width, image.Height, image.BitsPerPixel, image.Kind);
-            int max = MaxValue(image);
-            for (int row = 0; row < image.Height; row++)
-            {
-                for (int col = 0; col < image.Width; col++)
-                {
-                    if (image.Kind == ImageKind.RGB)
-                    {
-                        result.SetRedData(max - image.GetRedData(row, col), row, col);
-                        result.SetGreenData(max - image.GetGreenData(row, col), row, col);
-                        result.SetBlueData(max - image.GetBlueData(row, col), row, col);
-                    }
-                    else
-                    {
-                        result.SetData(max - image.GetData(row, col), row, col);
-                    }
-                }
-            }
-            CopyAttributes(image, result);
+            IImage result = (IImage)image.Clone();
+            result.Invert(MaxValue(image));
             return result;
         }
 

@@ -122,11 +122,6 @@ namespace Prinetix.GelMan.ViewModels
 
         #region Properties
 
-        public MainWindowViewModel Owner
-        {
-            get { return _Owner; }
-        }
-
         /// <summary>
         /// True from the first added label until Done; labels can be selected and moved only then.
         /// </summary>

@@ -19,14 +19,6 @@ namespace Prinetix.GelMan.ViewModels
             _Gallery.PropertyChanged += Gallery_PropertyChanged;
         }
 
-        public ImageViewModel ActiveDocument
-        {
-            get
-            {
-                return _Gallery.ActiveDocument;
-            }
-        }
-
         public BitmapSource ImageSource
         {
             get
@@ -45,7 +37,6 @@ namespace Prinetix.GelMan.ViewModels
                 _Document = _Gallery.ActiveDocument;
                 if (_Document != null)
                     _Document.PropertyChanged += Document_PropertyChanged;
-                OnPropertyChanged("ActiveDocument");
                 OnPropertyChanged("ImageSource");
             }
         }

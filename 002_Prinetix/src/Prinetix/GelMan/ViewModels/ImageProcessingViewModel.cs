@@ -22,7 +22,6 @@ namespace Prinetix.GelMan.ViewModels
         private bool _IsLiveEnabled;
         private bool _ShowImageInfo;
 
-        private RelayCommand _ImageInfoCommand;
         private RelayCommand _LiveCommand;
         private RelayCommand _ZoomInCommand;
         private RelayCommand _ZoomOutCommand;
@@ -30,11 +29,6 @@ namespace Prinetix.GelMan.ViewModels
         public ImageProcessingViewModel(GelManSystemViewModel owner)
         {
             _Owner = owner;
-        }
-
-        public GelManSystemViewModel Owner
-        {
-            get { return _Owner; }
         }
 
         public bool EnableSaturation
@@ -138,16 +132,6 @@ namespace Prinetix.GelMan.ViewModels
                 DarkRoomViewModel darkRoom = _Owner.DarkRoom;
                 darkRoom.BasicViewerZoomFactor = Math.Max(darkRoom.BasicViewerMinimumZoom,
                     Math.Min(darkRoom.BasicViewerMaximumZoom, darkRoom.BasicViewerZoomFactor * factor));
-            }
-        }
-
-        public ICommand ImageInfoCommand
-        {
-            get
-            {
-                if (_ImageInfoCommand == null)
-                    _ImageInfoCommand = new RelayCommand(p => ShowImageInfo = !ShowImageInfo, null);
-                return _ImageInfoCommand;
             }
         }
 

@@ -44,8 +44,6 @@ namespace Prinetix.GelMan.ViewModels
         private double _GammaValue = 1.0;
         private double[] _Histogram;
 
-        private RelayCommand _ZoomInCommand;
-        private RelayCommand _ZoomOutCommand;
         private RelayCommand _ResetContrastCommand;
 
         public ImageViewModel(MainWindowViewModel owner, IImage image, string filePath, string documentName)
@@ -317,26 +315,6 @@ namespace Prinetix.GelMan.ViewModels
         {
             get { return _ShowManualContrast; }
             set { _ShowManualContrast = value; OnPropertyChanged("ShowManualContrast"); }
-        }
-
-        public ICommand ZoomInCommand
-        {
-            get
-            {
-                if (_ZoomInCommand == null)
-                    _ZoomInCommand = new RelayCommand(p => ZoomLevel = Math.Min(_ZoomLevel * 1.25, _MaximumZoom), null);
-                return _ZoomInCommand;
-            }
-        }
-
-        public ICommand ZoomOutCommand
-        {
-            get
-            {
-                if (_ZoomOutCommand == null)
-                    _ZoomOutCommand = new RelayCommand(p => ZoomLevel = Math.Max(_ZoomLevel / 1.25, _MinimumZoom), null);
-                return _ZoomOutCommand;
-            }
         }
 
         private static int ParseInt(string text, int defaultValue)

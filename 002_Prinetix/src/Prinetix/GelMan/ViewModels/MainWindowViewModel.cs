@@ -27,7 +27,6 @@ namespace Prinetix.GelMan.ViewModels
         private RelayCommand _SaveFileCommand;
         private RelayCommand _SaveAllCommand;
         private RelayCommand _PrintCommand;
-        private RelayCommand _CloseFileCommand;
         private RelayCommand _CropCommand;
 
         public MainWindowViewModel(GelManSystemViewModel owner)
@@ -232,23 +231,6 @@ namespace Prinetix.GelMan.ViewModels
         #region Closing
 
         /// <summary>
-        /// Closes a document after asking to save an unsaved change; false when it stays open.
-        /// </summary>
-        public bool CloseFile(ImageViewModel document)
-        {
-            TaskDialogResult result = QueryCanSaveFile(document);
-            if (result != null)
-            {
-                if (result.Result == TaskDialogSimpleResult.Cancel || result.CustomButtonResult == 2)
-                    return false;
-                if (result.CustomButtonResult == 0 && string.IsNullOrEmpty(SaveFile(document, false)))
-                    return false;
-            }
-            RemoveDocument(document);
-            return true;
-        }
-
-        /// <summary>
         /// Closes every document; with prompt, a modified one stays open unless the user agrees.
         /// </summary>
         public void CloseAllFiles(bool prompt)
@@ -359,16 +341,6 @@ namespace Prinetix.GelMan.ViewModels
                 if (_PrintCommand == null)
                     _PrintCommand = new RelayCommand(p => Print(), p => ActiveDocument != null);
                 return _PrintCommand;
-            }
-        }
-
-        public ICommand CloseFileCommand
-        {
-            get
-            {
-                if (_CloseFileCommand == null)
-                    _CloseFileCommand = new RelayCommand(p => CloseFile(ActiveDocument), p => ActiveDocument != null);
-                return _CloseFileCommand;
             }
         }
 

@@ -17,7 +17,6 @@ namespace Prinetix.GelMan.ViewModels
     {
         private const string SettingsFileName = "MailSettings.xml";
 
-        private GelManSystemViewModel _Owner;
         private string _SenderAddress = string.Empty;
         private string _SmtpServer = string.Empty;
         private int _SmtpPort = 25;
@@ -29,7 +28,6 @@ namespace Prinetix.GelMan.ViewModels
 
         public SendMailSettingsViewModel(GelManSystemViewModel owner)
         {
-            _Owner = owner;
             Load();
         }
 

@@ -16,11 +16,6 @@ namespace Prinetix.GelMan.ViewModels
             _Owner = owner;
         }
 
-        public GelManSystemViewModel Owner
-        {
-            get { return _Owner; }
-        }
-
         public string ChemiResolution
         {
             get { return _Owner.ChemiResolution; }

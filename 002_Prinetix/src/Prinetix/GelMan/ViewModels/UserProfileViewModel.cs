@@ -147,10 +147,5 @@ namespace Prinetix.GelMan.ViewModels
                 OnPropertyChanged("UserLevel");
             }
         }
-
-        public override string ToString()
-        {
-            return _UserName;
-        }
     }
 }

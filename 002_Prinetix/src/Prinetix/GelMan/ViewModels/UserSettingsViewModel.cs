@@ -25,7 +25,6 @@ namespace Prinetix.GelMan.ViewModels
 
         private GelManSystemViewModel _Owner;
         private ObservableCollection<UserProfileViewModel> _UserProfiles = new ObservableCollection<UserProfileViewModel>();
-        private UserProfileViewModel _SelectedUser;
         private UserProfileViewModel _CurrentUser;
         private bool _IsInvalidPassword;
         private string _StatusMessage = string.Empty;
@@ -40,7 +39,6 @@ namespace Prinetix.GelMan.ViewModels
         private string _UserAutoSavePrefix = string.Empty;
         private bool _IsAutoSaveEnabled;
         private string _AutoSaveButtonLabel = EnableAutoSaveLabel;
-        private UserLevel _SelectedUserLevel = UserLevel.User;
 
         private RelayCommand _ApplySettingsCommand;
         private RelayCommand _CreateUserCommand;
@@ -211,14 +209,6 @@ namespace Prinetix.GelMan.ViewModels
 
         #endregion
 
-        public GelManSystemViewModel Owner
-        {
-            get
-            {
-                return _Owner;
-            }
-        }
-
         public void Initialize()
         {
             UserProfiles = LoadUserProfiles();
@@ -234,20 +224,6 @@ namespace Prinetix.GelMan.ViewModels
             {
                 _UserProfiles = value;
                 OnPropertyChanged("UserProfiles");
-            }
-        }
-
-        public UserProfileViewModel SelectedUser
-        {
-            get
-            {
-                return _SelectedUser;
-            }
-            set
-            {
-                _SelectedUser = value;
-                IsInvalidPassword = false;
-                OnPropertyChanged("SelectedUser");
             }
         }
 
@@ -411,12 +387,6 @@ namespace Prinetix.GelMan.ViewModels
             set { _AutoSaveButtonLabel = value; OnPropertyChanged("AutoSaveButtonLabel"); }
         }
 
-        public UserLevel SelectedUserLevel
-        {
-            get { return _SelectedUserLevel; }
-            set { _SelectedUserLevel = value; OnPropertyChanged("SelectedUserLevel"); }
-        }
-
         public void ClearFormObjects()
         {
             Username = string.Empty;
@@ -429,7 +399,6 @@ namespace Prinetix.GelMan.ViewModels
             UserAutoSavePrefix = string.Empty;
             IsAutoSaveEnabled = false;
             AutoSaveButtonLabel = EnableAutoSaveLabel;
-            SelectedUserLevel = UserLevel.User;
             StatusMessage = string.Empty;
         }
 
@@ -468,7 +437,7 @@ namespace Prinetix.GelMan.ViewModels
         {
             string error;
             UserProfileViewModel user = CreateUser(Username, UserFullName, UserPassword, UserConfirmPassword, UserEmail,
-                UserProfileImage, UserCapturedImagePath, SelectedUserLevel, out error);
+                UserProfileImage, UserCapturedImagePath, UserLevel.User, out error);
             if (user == null)
             {
                 StatusMessage = error;

@@ -5,68 +5,25 @@ using System.Runtime.InteropServices;
 namespace SELVEZA.SharedLibrary.General.WindowsAPIs
 {
     /// <summary>
-    /// Header-control constants and the native memory blocks that the imaging library hands out.
+    /// Header-control types and the native memory blocks that the imaging library hands out.
     /// A block comes from AllocBuffer, which records its size, so BufferSize and GlobalFreePtr work
     /// the same on every platform.
     /// </summary>
     public class WindowsHelper
     {
-        /// <summary>HDITEM mask bits.</summary>
-        [Flags]
+        /// <summary>HDITEM mask bits (no value is used).</summary>
         public enum W32_HDI
         {
-            HDI_WIDTH = 0x0001,
-            HDI_HEIGHT = HDI_WIDTH,
-            HDI_TEXT = 0x0002,
-            HDI_FORMAT = 0x0004,
-            HDI_LPARAM = 0x0008,
-            HDI_BITMAP = 0x0010,
-            HDI_IMAGE = 0x0020,
-            HDI_DI_SETITEM = 0x0040,
-            HDI_ORDER = 0x0080,
-            HDI_FILTER = 0x0100
         }
 
-        /// <summary>HDITEM format bits.</summary>
-        [Flags]
+        /// <summary>HDITEM format bits (no value is used).</summary>
         public enum W32_HDF
         {
-            HDF_LEFT = 0x0000,
-            HDF_RIGHT = 0x0001,
-            HDF_CENTER = 0x0002,
-            HDF_JUSTIFYMASK = 0x0003,
-            HDF_RTLREADING = 0x0004,
-            HDF_SORTDOWN = 0x0200,
-            HDF_SORTUP = 0x0400,
-            HDF_IMAGE = 0x0800,
-            HDF_BITMAP_ON_RIGHT = 0x1000,
-            HDF_BITMAP = 0x2000,
-            HDF_STRING = 0x4000,
-            HDF_OWNERDRAW = 0x8000
         }
 
-        /// <summary>Header-control messages.</summary>
+        /// <summary>Header-control messages (no value is used).</summary>
         public enum W32_HDM
         {
-            HDM_FIRST = 0x1200,
-            HDM_GETITEMCOUNT = HDM_FIRST + 0,
-            HDM_INSERTITEMA = HDM_FIRST + 1,
-            HDM_DELETEITEM = HDM_FIRST + 2,
-            HDM_GETITEMA = HDM_FIRST + 3,
-            HDM_SETITEMA = HDM_FIRST + 4,
-            HDM_LAYOUT = HDM_FIRST + 5,
-            HDM_HITTEST = HDM_FIRST + 6,
-            HDM_GETITEMRECT = HDM_FIRST + 7,
-            HDM_SETIMAGELIST = HDM_FIRST + 8,
-            HDM_GETIMAGELIST = HDM_FIRST + 9,
-            HDM_INSERTITEMW = HDM_FIRST + 10,
-            HDM_GETITEMW = HDM_FIRST + 11,
-            HDM_SETITEMW = HDM_FIRST + 12,
-            HDM_ORDERTOINDEX = HDM_FIRST + 15,
-            HDM_CREATEDRAGIMAGE = HDM_FIRST + 16,
-            HDM_GETORDERARRAY = HDM_FIRST + 17,
-            HDM_SETORDERARRAY = HDM_FIRST + 18,
-            HDM_SETHOTDIVIDER = HDM_FIRST + 19
         }
 
         /// <summary>WM_COPYDATA record.</summary>
