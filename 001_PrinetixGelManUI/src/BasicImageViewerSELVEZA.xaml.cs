@@ -146,7 +146,7 @@ namespace Prinetix.GelMan.UI
 
             this.DisplayedImage.CaptureMouse();
 
-            this.start = e.GetPosition(this._ImageViewerSELVEZA);
+            this.start = e.GetPosition(this.canvas);
             // The scale has its centre at 0,0 and comes first, so the combined matrix offset
             // equals the translate values.
             this.origin.X = this.DisplayedImage.RenderTransform.Value.OffsetX;

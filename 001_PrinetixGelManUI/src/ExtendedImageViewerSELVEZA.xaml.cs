@@ -163,7 +163,7 @@ namespace Prinetix.GelMan.UI
 		// Capture the mouse
 		DisplayedImage.CaptureMouse();
 		// Set the starting point as the mouse position
-		start = e.GetPosition(_ImageViewerSELVEZA);
+		start = e.GetPosition(canvas);
 		// Store the current position of the image
 		origin = new Point();
 		// Scale about the origin followed by translate leaves the matrix offset equal to the

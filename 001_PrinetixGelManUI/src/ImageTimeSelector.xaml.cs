@@ -133,7 +133,7 @@ namespace Prinetix.GelMan.UI
                 _currentUserInput = string.Empty;
                 if (!string.IsNullOrEmpty(selectedTextToDelete))
                 {
-                    _currentUserInput = _currentTextBox.Text.Replace(selectedTextToDelete, "");
+                    _currentUserInput = _currentTextBox.Text.Remove(_currentTextBox.SelectionStart, _currentTextBox.SelectionLength);
                     _currentTextBox.SetCurrentValue(TextBox.TextProperty, _currentUserInput);
                     _currentTextBox.SelectionStart += 1;
                     _currentTextBox.SelectionLength = 0;
@@ -182,7 +182,7 @@ namespace Prinetix.GelMan.UI
                 // after select-all.
                 if (!string.IsNullOrEmpty(selectedTextToDeleteImage))
                 {
-                    _currentUserInput = _currentTextBox.Text.Replace(selectedTextToDeleteImage, clickedButton.Content.ToString());
+                    _currentUserInput = _currentTextBox.Text.Remove(_currentTextBox.SelectionStart, _currentTextBox.SelectionLength).Insert(_currentTextBox.SelectionStart, clickedButton.Content.ToString());
                     isProceed = true;
                 }
                 else if (_currentTextBox.Text.Length < _currentTextBox.MaxLength)

@@ -81,10 +81,10 @@ namespace Prinetix.GelMan.UI
       }
       this._PasswordTextBox.Visibility = Visibility.Hidden;
       // The PasswordBox shares the GotFocus handler, so focusing it here can already start the
-      // keyboard.
+      // keyboard; it is then not started a second time.
       _PasswordBox.Focus();
 
-      if (!(this.osInfo.Version.Major == 6 & this.osInfo.Version.Minor == 2))
+      if (!(this.osInfo.Version.Major == 6 & this.osInfo.Version.Minor == 2) || this.virtualKeyboard != null)
       return;
       this.virtualKeyboard = new Process();
       this.virtualKeyboard = Process.Start(this.keyboardPath);
@@ -96,6 +96,7 @@ namespace Prinetix.GelMan.UI
       // by name, as the started process may hand over to another TabTip process.
       if (this.virtualKeyboard == null)
         return;
+      this.virtualKeyboard.Dispose();
       this.virtualKeyboard = null;
       int num = this.IsProcessRunning("TabTip") ? 1 : 0;
       if (this.osInfo.Version.Major != 6)

@@ -140,6 +140,7 @@ namespace Prinetix.GelMan.UI
             if (string.IsNullOrEmpty(this._BlackValueTextBox.Text))
             {
                 this._BlackValueTextBox.Text = "0";
+                this.BlackBar.Value = 0.0;
             }
             else
             {
@@ -156,6 +157,7 @@ namespace Prinetix.GelMan.UI
             if (string.IsNullOrEmpty(this._WhiteValueTextBox.Text))
             {
                 this._WhiteValueTextBox.Text = "0";
+                this.WhiteBar.Value = 0.0;
             }
             else
             {

@@ -81,9 +81,13 @@ namespace GelMan
                     _MainWindow.ImagingSystem.LogException("Unhandled Application Domain Exception", ex);
                     _MainWindow.ImagingSystem.BackUpLogFile();
                 }
-                // Passing the main window as owner keeps the message above it.
-                MessageBox.Show(_MainWindow, ex.Message, "Error: Unhandled Application Domain Exception", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                return;
+                // Passing the main window as owner keeps the message above it; only the window's own
+                // thread may do so, other threads show the message without an owner.
+                if (_MainWindow.CheckAccess())
+                {
+                    MessageBox.Show(_MainWindow, ex.Message, "Error: Unhandled Application Domain Exception", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
             }
             MessageBox.Show(ex.Message, "Error: Unhandled Application Domain Exception", MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
