@@ -287,11 +287,15 @@ namespace Prinetix.GelMan.ViewModels
                     }
                 }
 
-                // The completion message is shown whether or not one of the accepted positions was
+                // The message tells of completion only when one of the accepted positions was
                 // reached within the polling window.
                 _IsFilterWheelHoming = false;
                 string msgCaption = "Filter Wheel...";
                 string msgText = "Moving the filter wheel to the home position completed.";
+                if ((pos != 6) && (pos != 0))
+                {
+                    msgText = "The filter wheel did not report the home position.";
+                }
                 MessageBox.Show(msgText, msgCaption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
             }
@@ -445,16 +449,16 @@ namespace Prinetix.GelMan.ViewModels
 
             //Step3: Turn On Cooling System
             TurnOnSystemCooling();
+            startTime = DateTime.Now;
 
             //Wait until the applied cooling power drops below 0.9
             while (true)
             {
                 this.Owner.Camera.QueryTemperatureStatus(out isRegulationEnabled, out measuredTempDegC, out setpointTempDegC, out percentPowerApplied);
-                if (percentPowerApplied > 0.9)
+                if (percentPowerApplied >= 0.9)
                 {
-                    // The 180 s limit is measured from startTime, which is set before cooling is
-                    // turned off. Time spent warming up counts against it, so a 150 s warm-up
-                    // leaves only 30 s for the cooldown check.
+                    // The 180 s limit is measured from startTime, which is set again once cooling
+                    // is turned back on, so time spent warming up does not count against it.
                     if ((DateTime.Now - startTime).TotalMilliseconds > 180000) // 180 seconds
                     {
                         ShowClearRBIControl = false;

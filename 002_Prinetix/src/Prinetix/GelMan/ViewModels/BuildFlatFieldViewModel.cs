@@ -259,9 +259,9 @@ namespace Prinetix.GelMan.ViewModels
                     // taken out before the file is deleted, so nothing is left pointing at a
                     // missing file.
                     string key = string.Format("{0}x{1}", _SelectedEmissionFilter.Position, _SelectedLightType.Position);
-                    // The indexer throws KeyNotFoundException if the file exists on disk but the
-                    // library has no entry under this key.
-                    _Owner.MasterLibrary.AllMasterFiles.Remove(_Owner.MasterLibrary.FlatDictionary[key]);
+                    MasterFileViewModel master;
+                    if (_Owner.MasterLibrary.FlatDictionary.TryGetValue(key, out master))
+                        _Owner.MasterLibrary.AllMasterFiles.Remove(master);
                     _Owner.MasterLibrary.FlatDictionary.Remove(key);
                     File.Delete(flatFile);
                 }
@@ -366,10 +366,11 @@ namespace Prinetix.GelMan.ViewModels
             if(_AutoExposureCommand != null)
             {
                 // The handler is unsubscribed before Stop, so a stopped command does not go on to
-                // start the capture step.
+                // start the capture step; the lighting it would turn off is turned off here.
                 _AutoExposureCommand.Completed -= new CommandCompletedHandler(_AutoExposureCommand_Completed);
                 _AutoExposureCommand.Stop();
                 _AutoExposureCommand = null;
+                ImagingSystemHelper.TurnOffAllSystemLighting(_ImageChannel, _Dispatcher);
             }
             if(_FlatfiedImageCaptureCommand != null)
             {
@@ -395,10 +396,13 @@ namespace Prinetix.GelMan.ViewModels
             if (execState.Error != null)
             {
                 MessageBox.Show(execState.Error.Message, "Auto-Exposure Error...");
+                BuildFlatFieldStatus = "Build flat-field correction image failed...";
+                IsBuildingFlatField = false;
             }
             else if (execState.Status == ExecutionState.ExecutionStatus.Cancelled)
             {
                 BuildFlatFieldStatus = "Build flat-field correction image cancelled...";
+                IsBuildingFlatField = false;
             }
             else if (execState.Error == null) // command completed execution.
             {
@@ -442,6 +446,7 @@ namespace Prinetix.GelMan.ViewModels
             if (execState.Error != null)
             {
                 MessageBox.Show(execState.Error.Message, "Build flat-field correction image error...");
+                BuildFlatFieldStatus = "Build flat-field correction image failed...";
             }
             else if (execState.Status == ExecutionState.ExecutionStatus.Cancelled)
             {

@@ -375,11 +375,20 @@ namespace Prinetix.GelMan.ViewModels
         #region Command implemenation
         private void FocusCalibrationCommand_Completed(BaseCommand sender, ExecutionState execState)
         {
+            // A cancelled run that ends after a new one started only drops its own shutter hook;
+            // the new run's command, state and status are left alone.
+            if (_FocusCalibrationCommand != null && _FocusCalibrationCommand != sender)
+            {
+                _Owner.Camera.ShutterOpened -= new Prinetix.CameraLib.ShutterOpenedCallback(Camera_ShutterOpened);
+                return;
+            }
+
             this.IsCalibrating = false;
 
             if (execState.Error != null)
             {
                 MessageBox.Show(execState.Error.Message, "Focus calibration Error...");
+                this.CalibrationStatus = "Focus calibrating failed...";
             }
             else
             {
