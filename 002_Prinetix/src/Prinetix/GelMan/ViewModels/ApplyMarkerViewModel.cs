@@ -125,6 +125,9 @@ namespace Prinetix.GelMan.ViewModels
             
             if (!String.IsNullOrEmpty(SelectedItem))
             {
+                // Taken once: each applied marker opens a new active document, and every match is
+                // applied to the original image, not to an earlier result.
+                SELVEZA.Image.IImage img = this.Owner.ImageGallerySELVEZA.ActiveDocument.iImage;
                 for (int i=0; i < _Owner.MarkerImageList.Count; i++)
                 {
                     // File names are compared case-insensitively. The loop does not stop at the
@@ -133,7 +136,6 @@ namespace Prinetix.GelMan.ViewModels
                     if (String.Equals(SelectedItem, _Owner.MarkerImageList[i].FileName, StringComparison.OrdinalIgnoreCase))
                     {
                         SELVEZA.Image.IImage marker = _Owner.MarkerImageList[i];
-                        SELVEZA.Image.IImage img = this.Owner.ImageGallerySELVEZA.ActiveDocument.iImage;
                         
                         // The images are averaged pixel by pixel, so the marker and the active
                         // image must have the same width and height. Otherwise an error dialog is

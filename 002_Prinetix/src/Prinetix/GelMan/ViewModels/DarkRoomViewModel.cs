@@ -210,7 +210,7 @@ namespace Prinetix.GelMan.ViewModels
         if (_SELVEZACapturedImageFileVM != value)
         {
           _SELVEZACapturedImageFileVM = value;
-          this.OnPropertyChanged("CapturedImageFile");
+          this.OnPropertyChanged("SELVEZACapturedImageFile");
         }
       }
     }
@@ -1698,7 +1698,7 @@ namespace Prinetix.GelMan.ViewModels
                     else
                     {
                       Stream imageStreamSource = new FileStream(imagepath, FileMode.Open, FileAccess.Read, FileShare.Read);
-                      var decoder = new TiffBitmapDecoder(imageStreamSource, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                      var decoder = new TiffBitmapDecoder(imageStreamSource, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                       BitmapSource bitmapSource = decoder.Frames[0];
 
                       // Draw the Image
@@ -1707,6 +1707,7 @@ namespace Prinetix.GelMan.ViewModels
                       byte[] myData = new byte[myDataSize];
 
                       bitmapSource.CopyPixels(myData, stride, 0);
+                      imageStreamSource.Dispose(); // OnLoad has read the whole file
 
                       // The buffer is pinned so that its address stays valid while the reader
                       // copies from it.
@@ -2121,7 +2122,7 @@ namespace Prinetix.GelMan.ViewModels
                   else
                   {
                     Stream imageStreamSource = new FileStream(imagepath, FileMode.Open, FileAccess.Read, FileShare.Read);
-                    var decoder = new TiffBitmapDecoder(imageStreamSource, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                    var decoder = new TiffBitmapDecoder(imageStreamSource, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                     BitmapSource bitmapSource = decoder.Frames[0];
 
                     // Draw the Image
@@ -2130,6 +2131,7 @@ namespace Prinetix.GelMan.ViewModels
                     byte[] myData = new byte[myDataSize];
 
                     bitmapSource.CopyPixels(myData, stride, 0);
+                    imageStreamSource.Dispose(); // OnLoad has read the whole file
 
                     unsafe
                     {

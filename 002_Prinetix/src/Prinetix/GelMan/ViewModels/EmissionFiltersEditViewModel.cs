@@ -88,7 +88,9 @@ namespace Prinetix.GelMan.ViewModels
                 if (value != _SelectedEmissionFilter)
                 {
                     _SelectedEmissionFilter = value;
-                    DisplayName = _SelectedEmissionFilter.DisplayName;
+                    // A new selection is not an edit: only the cached name and the text follow it.
+                    _DisplayName = _SelectedEmissionFilter.DisplayName;
+                    OnPropertyChanged("DisplayName");
 
                     lastSelectedEmissionFilter = _Owner.SelectedApplication.SelectedImageChannel.SelectedEmissionFilter;
                     _Owner.SelectedApplication.SelectedImageChannel.SelectedEmissionFilter = value;
@@ -106,8 +108,7 @@ namespace Prinetix.GelMan.ViewModels
         }
 
         /// <summary>
-        /// Reads the name from the selected filter but compares against the trimmed field, so the
-        /// two can differ.
+        /// Reads the name from the selected filter and compares against the cached field.
         /// </summary>
         public string DisplayName
         {
@@ -119,9 +120,9 @@ namespace Prinetix.GelMan.ViewModels
                     _DisplayName = value.Trim();
                     OnPropertyChanged("DisplayName");
 
-                    // The untrimmed value is stored on the filter; the working copy is rebuilt
+                    // The trimmed value is stored on the filter; the working copy is rebuilt
                     // from the same instances, which carry the new name.
-                    _SelectedEmissionFilter.DisplayName = value;
+                    _SelectedEmissionFilter.DisplayName = _DisplayName;
                     _EmissionFiltersWorkingCopy = new ObservableCollection<FilterWheelType>(_EmissionFilters);
                     OnPropertyChanged("EmissionFilters");
                     _IsFilterChanged = true;

@@ -186,7 +186,7 @@ namespace Prinetix.GelMan.ViewModels
                     }
 
                     // Default to the first
-                    _SelectedImageChannel = _ImageChannels[0];
+                    SelectedImageChannel = _ImageChannels[0];
                     this.OnPropertyChanged(nameof(IsCaptureModeRGB));
                 }
             }

@@ -1062,8 +1062,8 @@ namespace Prinetix.GelMan.ViewModels
             {
                 SubSection = AppDef.Current;
                 // A failing attribute parse (bin mode, exposure type, filter position, aperture,
-                // tray, ShowMarkers, NegateImage, AutoContrastImage) is logged, but the half-built
-                // gelApp is still added below because the add sits outside the try.
+                // tray, ShowMarkers, NegateImage, AutoContrastImage) is logged and the half-built
+                // gelApp is dropped.
                 try
                 {
                     gelApp = new GelManApplication(this);
@@ -1199,6 +1199,7 @@ namespace Prinetix.GelMan.ViewModels
                 {
                     // ErrMessage is never reassigned, so the log never names the failing preset.
                     LogException("Error loading application \"" + ErrMessage + "\".", ex);
+                    gelApp = null;
                 }
 
                 if (gelApp != null)
