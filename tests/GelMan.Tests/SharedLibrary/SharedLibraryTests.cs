@@ -128,6 +128,29 @@ namespace GelMan.Tests.SharedLibrary
         }
 
         [Fact]
+        public void MatrixOfTextNumbersAndEmptyCellsRoundTrips()
+        {
+            Matrix matrix = new Matrix(2, 2);
+            matrix.SetData(0, 0, "EtBr");
+            matrix.SetData(0, 1, 1.5);
+            matrix.SetData(1, 0, 3);
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            try
+            {
+                PrivateProfileManager writer = new PrivateProfileManager(path);
+                writer.SetProperty("Grid", matrix);
+                writer.Save();
+                Matrix back = (Matrix)new PrivateProfileManager(path).GetProperty("Grid", new Matrix(2, 2));
+                Assert.Equal(new object[] { "EtBr", 1.5 }, back.GetRow(0));
+                Assert.Equal(new object[] { 3, null }, back.GetRow(1));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void StatisticsOfUnsortedData()
         {
             int[] data = { 9, 1, 5, 3, 7 };
@@ -165,6 +188,12 @@ namespace GelMan.Tests.SharedLibrary
             Assert.True(General.IsValidFileName("capture 01.tif"));
             Assert.False(General.IsValidFileName("a?b.tif"));
             Assert.Equal("12", General.RemoveChars("a1-b2"));
+        }
+
+        [Fact]
+        public void AFileNameWithAnInvalidPathCharacterIsRejected()
+        {
+            Assert.False(General.IsValidFileName("capture\0.tif"));
         }
 
         [Fact]

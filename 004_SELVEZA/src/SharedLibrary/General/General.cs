@@ -172,7 +172,9 @@ namespace SELVEZA.SharedLibrary.General
         {
             // First, check the length.
             // 文件最大260位，文件名最多255位。
-            if (fileName == null || fileName.Length == 0 || Path.GetFileName(fileName).Length >= 260)
+            // Path.GetFileName throws on invalid characters, so such names are left to the next check.
+            if (fileName == null || fileName.Length == 0 ||
+                (fileName.IndexOfAny(Path.GetInvalidPathChars()) < 0 && Path.GetFileName(fileName).Length > 255))
                 return false;
 
             // Next, check for invalid characters.
@@ -384,7 +386,7 @@ namespace SELVEZA.SharedLibrary.General
         {
             int num = SELVEZA.SharedLibrary.General.WindowsAPIs.WindowsInvoke.GetTopWindow(IntPtr.Zero);
             int t = 0;
-            String text = String.Empty;
+            StringBuilder text = new StringBuilder(255);
             while (true)
             {
                 num = SELVEZA.SharedLibrary.General.WindowsAPIs.WindowsInvoke.GetWindow(new IntPtr(num), SELVEZA.SharedLibrary.General.WindowsAPIs.

@@ -1,6 +1,7 @@
 #region Using
 
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Collections;
 using System.Xml.Serialization;
@@ -140,13 +141,12 @@ namespace SELVEZA.SharedLibrary.General
 		/// <param name="dataValue">Data value.</param>
 		public virtual void SetData(int row, int column, object dataValue)
 		{
-			// The check only rejects indexes above Rows; an index equal to Rows, or a negative
-			// one, passes here and fails inside ArrayList with ArgumentOutOfRangeException.
-			if (row > this.Rows)
+			// A negative index, or one at or above Rows or Columns, is rejected here.
+			if (row < 0 || row >= this.Rows)
 			{
 				throw new IndexOutOfRangeException("Passed row index is valid for the matrix.");
 			}
-			if (column > this.Columns)
+			if (column < 0 || column >= this.Columns)
 			{
 				throw new IndexOutOfRangeException("Passed column index is valid for the matrix.");
 			}
@@ -161,13 +161,12 @@ namespace SELVEZA.SharedLibrary.General
 		/// <returns>Data value.</returns>
 		public virtual object GetData(int row, int column)
 		{
-			// These are the same bounds as in SetData: an index equal to Rows or Columns passes
-			// the check and then throws from the ArrayList indexer.
-			if (row > this.Rows)
+			// These are the same bounds as in SetData.
+			if (row < 0 || row >= this.Rows)
 			{
 				throw new IndexOutOfRangeException("Passed row index is valid for the matrix.");
 			}
-			if (column > this.Columns)
+			if (column < 0 || column >= this.Columns)
 			{
 				throw new IndexOutOfRangeException("Passed column index is valid for the matrix.");
 			}
@@ -558,9 +557,8 @@ namespace SELVEZA.SharedLibrary.General
 		/// <returns>Object cloned.</returns>
 		public virtual object Clone()
 		{
-			// The clone is built without this matrix's defaultValue, so Reset or AddRow on the
-			// clone fill with null. Cell objects are shared, not copied.
-			Matrix m = new Matrix(this.Rows, this.Columns);
+			// The clone keeps this matrix's defaultValue. Cell objects are shared, not copied.
+			Matrix m = new Matrix(this.Rows, this.Columns, this.defaultValue);
 			for (int r = 0; r < this.Rows; r++)
 			{
                 // SetRow copies values into the clone's own row lists, so the two matrices do not
@@ -592,9 +590,12 @@ namespace SELVEZA.SharedLibrary.General
 				for (int c = 0; c < row.ChildNodes.Count; c++)
 				{
 					XmlElement column = (XmlElement)row.ChildNodes[c];
-					// Every cell is read back as an int, so only matrices holding integers survive
-					// being saved and loaded.
-					newRow.Add(int.Parse(column.Attributes["value"].Value));
+					// Each cell is read back as the type written with it; a cell without a type is
+					// an int, and one without a value is null.
+					XmlAttribute value = column.Attributes["value"];
+					TypeCode type = column.HasAttribute("type") ?
+						(TypeCode)Enum.Parse(typeof(TypeCode), column.GetAttribute("type")) : TypeCode.Int32;
+					newRow.Add(Convert.ChangeType(value == null ? null : value.Value, type, CultureInfo.InvariantCulture));
 				}
 				this.SetRow(r, newRow);
 			}
@@ -621,7 +622,7 @@ namespace SELVEZA.SharedLibrary.General
 				type = t.Name;
 			}
 			// The output is Row and Column child elements, with each cell stored as text in a
-			// value attribute.
+			// value attribute and its type in a type attribute.
 			XmlElement element = doc.CreateElement(type);
 			for (int r = 0; r < this.Rows; r++)
 			{
@@ -629,9 +630,13 @@ namespace SELVEZA.SharedLibrary.General
 				for (int c = 0; c < this.Columns; c++)
 				{
 					XmlElement columnElement = doc.CreateElement("Column");
-					// A null cell throws here, so a matrix still holding the default null cannot
-					// be saved.
-					columnElement.SetAttribute("value", this.GetData(r, c).ToString());
+					// A null cell is written with type Empty and no value.
+					object cell = this.GetData(r, c);
+					columnElement.SetAttribute("type", Convert.GetTypeCode(cell).ToString());
+					if (cell != null)
+					{
+						columnElement.SetAttribute("value", Convert.ToString(cell, CultureInfo.InvariantCulture));
+					}
 					rowElement.AppendChild(columnElement);
 				}
 				element.AppendChild(rowElement);

@@ -205,6 +205,9 @@ namespace SELVEZA.SharedLibrary.General
                 buffer = buffer + "PNPDeviceID : " + drive["PNPDeviceID"].ToString() + "\n";
             }
 
+            drives.Dispose();
+            searcher.Dispose();
+
             //create object searcher
             searcher =
                     new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMedia");
@@ -216,6 +219,8 @@ namespace SELVEZA.SharedLibrary.General
             foreach (ManagementObject drive in drives)
                 if (drive["SerialNumber"] != null)
                     buffer = buffer + "SerialNumber : " + drive["SerialNumber"].ToString() + "\n";
+            drives.Dispose();
+            searcher.Dispose();
 
             return buffer;
         }

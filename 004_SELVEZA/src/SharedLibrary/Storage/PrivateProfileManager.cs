@@ -60,10 +60,9 @@ namespace SELVEZA.SharedLibrary.Storage
                 }
 
                 privateProfilePath = profilePath;
+
+                LoadPrivateProfile();
             }
-
-
-            LoadPrivateProfile();
         }
 
         ~PrivateProfileManager()

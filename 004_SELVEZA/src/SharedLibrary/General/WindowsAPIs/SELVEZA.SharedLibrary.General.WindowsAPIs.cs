@@ -29,7 +29,7 @@ namespace SELVEZA.SharedLibrary.General.WindowsAPIs
         public nint hbm;
         public int cchTextMax;
         public WindowsHelper.W32_HDF fmt;
-        public int lParam;
+        public nint lParam;
         public int iImage;
         public int iOrder;
         public uint type;
@@ -57,7 +57,7 @@ namespace SELVEZA.SharedLibrary.General.WindowsAPIs
         public string pszText;
         public int cchTextMax;
         public int iImage;
-        public int lParam;
+        public nint lParam;
     }
     /// <summary>
     /// Common prefix of every notification record; code identifies which larger struct follows it.
@@ -65,7 +65,7 @@ namespace SELVEZA.SharedLibrary.General.WindowsAPIs
     public struct NMHDR
     {
         public nint hwndFrom;
-        public int idFrom;
+        public nint idFrom;
         public int code;
     }
     /// <summary>

@@ -4,6 +4,7 @@ using SELVEZA.SharedLibrary.General;
 
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 
 #endregion
 
@@ -15,23 +16,23 @@ namespace SELVEZA.SharedLibrary.General.WindowsAPIs
 	public class WindowsInvoke
     {
         /// <summary>
-        /// The Global and memory functions are declared Cdecl, while the user32 functions use the
-        /// default calling convention.
+        /// The Global functions are declared StdCall and the msvcrt memory functions Cdecl, while the
+        /// user32 functions use the default calling convention.
         /// </summary>
         [DllImport("kernel32.dll", ExactSpelling = true, CharSet = CharSet.Ansi,
-             CallingConvention = CallingConvention.Cdecl)]
+             CallingConvention = CallingConvention.StdCall)]
         public static extern int GlobalSize(IntPtr hMem);
 
         [DllImport("kernel32.dll", ExactSpelling = true, CharSet = CharSet.Ansi,
-            CallingConvention = CallingConvention.Cdecl)]
+            CallingConvention = CallingConvention.StdCall)]
         public static extern IntPtr GlobalFree(IntPtr hMem);
 
         [DllImport("kernel32.dll", ExactSpelling = true, CharSet = CharSet.Ansi,
-             CallingConvention = CallingConvention.Cdecl)]
+             CallingConvention = CallingConvention.StdCall)]
         public static extern IntPtr GlobalUnlock(IntPtr hMem);
 
         [DllImport("kernel32.dll", ExactSpelling = true, CharSet = CharSet.Ansi,
-            CallingConvention = CallingConvention.Cdecl)]
+            CallingConvention = CallingConvention.StdCall)]
         public static extern IntPtr GlobalHandle(IntPtr pMem);
 
         /// <summary>
@@ -162,10 +163,9 @@ namespace SELVEZA.SharedLibrary.General.WindowsAPIs
         public static extern bool IsWindowVisible(IntPtr hwnd);
 
         /// <summary>
-        /// A managed string is marshalled as an input, so the text written back does not reach the
-        /// caller.
+        /// The text is written into lpString, whose capacity must be at least cch - 1 characters.
         /// </summary>
         [DllImport("user32.dll")]
-        public static extern int GetWindowTextA(IntPtr hwnd, string lpString, int cch);
+        public static extern int GetWindowTextA(IntPtr hwnd, StringBuilder lpString, int cch);
     }
 }
