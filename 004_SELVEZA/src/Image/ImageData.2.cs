@@ -79,8 +79,13 @@ namespace SELVEZA.Image
     /// </summary>
 		public override unsafe void SetBlueData (Int32 val, int iRow, int iCol)
 		{
-      // There is no bounds check here, unlike the getters, and the byte cast keeps only the low 8
-      // bits: 300 is stored as 44.
+			int h = imageInfo.Height;
+			// Out-of-range writes are dropped, as in the getters, and the byte cast keeps only the
+			// low 8 bits: 300 is stored as 44.
+			if (iRow >= h || iCol >= imageInfo.Width || iRow < 0 || iCol < 0)
+			{
+				return;
+			}
       byte * blue = (byte *) dataIterator.BlueDataRef (iRow, iCol).ToPointer ();
       *blue = (byte) (val);
       DataChanged = true;
@@ -91,7 +96,11 @@ namespace SELVEZA.Image
 		/// </summary>
 		public override unsafe void SetGreenData (Int32 val, int iRow, int iCol)
 		{
-      
+			int h = imageInfo.Height;
+			if (iRow >= h || iCol >= imageInfo.Width || iRow < 0 || iCol < 0)
+			{
+				return;
+			}
       byte * green = (byte *) dataIterator.GreenDataRef (iRow, iCol).ToPointer ();
       *green = (byte) (val);
       DataChanged = true;
@@ -102,7 +111,11 @@ namespace SELVEZA.Image
 		/// </summary>
 		public override unsafe void SetRedData (Int32 val, int iRow, int iCol)
 		{
-      
+			int h = imageInfo.Height;
+			if (iRow >= h || iCol >= imageInfo.Width || iRow < 0 || iCol < 0)
+			{
+				return;
+			}
       byte * red = (byte *) dataIterator.RedDataRef (iRow, iCol).ToPointer ();
       *red = (byte) (val);
       DataChanged = true;

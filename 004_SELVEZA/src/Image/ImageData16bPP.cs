@@ -172,9 +172,9 @@ namespace SELVEZA.Image
           case 24:
             for (int col = 0; col < iWidth; col++)
             {
-              *destDataPtr++ = (byte)(*srcDataPtr);
-              *destDataPtr++ = (byte)(*srcDataPtr);
-              *destDataPtr++ = (byte)(*srcDataPtr++);
+              *destDataPtr++ = (byte)(*srcDataPtr >> 8);
+              *destDataPtr++ = (byte)(*srcDataPtr >> 8);
+              *destDataPtr++ = (byte)(*srcDataPtr++ >> 8);
             }
             break;
 

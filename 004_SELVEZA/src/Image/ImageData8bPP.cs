@@ -147,9 +147,16 @@ namespace SELVEZA.Image
 		////////////////////////////////////////////////////////////////////////////////
 		public override unsafe void SetData(int iVal, int iRow, int iCol)
 		{
+			// Out-of-range writes are dropped, as GetData reads them as 0; SetPosition would
+			// ignore the bad coordinates and leave the write on the previous position.
+			if (iRow >= imageInfo.Height ||
+				iCol >= imageInfo.Width  ||
+				iRow < 0	             ||
+				iCol < 0)
+			{
+				return;
+			}
 			(*((byte* ) dataIterator.PixelDataRef(iRow, iCol).ToPointer())) = (byte) iVal;
-			// SetData has no range check; SetPosition ignores bad coordinates and leaves the
-			// iterator where it was, so the write lands on the previous position.
 			DataChanged = true;
 		}
 

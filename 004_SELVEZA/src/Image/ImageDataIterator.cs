@@ -175,11 +175,11 @@ namespace SELVEZA.Image
 			case 64:
 				_bWordPtr = true;
 				_iValueSize = 2;
-				// Channel offsets become byte counts for 2-byte samples; doubling runs on every
-				// Reset, so repeated calls keep multiplying them.
-				_iRedIndex = (UInt16) (_iRedIndex * 2);
-				_iGreenIndex = (UInt16) (_iGreenIndex * 2);
-				_iBlueIndex = (UInt16) (_iBlueIndex * 2);
+				// Channel offsets become byte counts for 2-byte samples, doubled from the constants
+				// so that another Reset gives the same offsets.
+				_iRedIndex = (UInt16) (_constRedIndex * 2);
+				_iGreenIndex = (UInt16) (_constGreenIndex * 2);
+				_iBlueIndex = (UInt16) (_constBlueIndex * 2);
 				break;
 			default:
 				_bWordPtr = false;

@@ -192,18 +192,19 @@ namespace SELVEZA.Image
             //load private profile from file in xml format
             try
             {
-                XmlTextReader xmlReader = new XmlTextReader(fileName);
-                // Prohibiting DTD processing makes a file that contains a DTD fail the load. That
-                // failure is caught below like any other.
-                xmlReader.DtdProcessing = DtdProcessing.Prohibit;
-                XmlDocument document = new XmlDocument();
-                // If Load throws, the reader is not closed here and the file handle stays open
-                // until collection.
-                document.Load(xmlReader);
-                xmlReader.Close();
+                using (XmlTextReader xmlReader = new XmlTextReader(fileName))
+                {
+                    // Prohibiting DTD processing makes a file that contains a DTD fail the load.
+                    // That failure is caught below like any other.
+                    xmlReader.DtdProcessing = DtdProcessing.Prohibit;
+                    XmlDocument document = new XmlDocument();
+                    // If Load throws, the using block still closes the reader and the file.
+                    document.Load(xmlReader);
+                    xmlReader.Close();
 
-                //assert that the xmldocument have only one root element 
-                SetValueFromXmlElement((XmlElement)document.DocumentElement.FirstChild);
+                    //assert that the xmldocument have only one root element 
+                    SetValueFromXmlElement((XmlElement)document.DocumentElement.FirstChild);
+                }
             }
             catch (Exception ex)
             {

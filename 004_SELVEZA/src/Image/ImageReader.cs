@@ -124,7 +124,7 @@ namespace SELVEZA.Image
                 {
           		    image = this.Load(theStream);
                 }
-                // Null comes only from an IOException during the stream read.
+                // A read error is thrown by Load(Stream), so image is not null here.
                 if (image == null)
                     return null;
                 image.FileName = strFileName;
@@ -144,21 +144,24 @@ namespace SELVEZA.Image
         public IImage Load(Stream theImageStream)
         {
             // The stream must be seekable and its length must fit in an int. The buffer is sized
-            // once from Length.
+            // once from Length and filled from the start of the stream.
             byte[] imageBuffer = new byte[(int)(theImageStream.Length)];
 	
             try
             {
-                // The return count of Read is ignored, so a short read leaves trailing zero bytes
-                // that are then decoded.
-                theImageStream.Read(imageBuffer,0,(int)(theImageStream.Length));
+                // Read may return fewer bytes than asked, so it is called until the buffer is full
+                // or the stream ends.
+                theImageStream.Position = 0;
+                int read = 0, count;
+                while (read < imageBuffer.Length && (count = theImageStream.Read(imageBuffer, read, imageBuffer.Length - read)) > 0)
+                    read += count;
             }
             catch(IOException)
             {
                 // The stream is closed only on this error path. On success the caller still owns
                 // it.
                 theImageStream.Close();
-                return null;
+                throw;
             }
             return Load(imageBuffer);
         }
@@ -216,7 +219,7 @@ namespace SELVEZA.Image
             }
 
             if(imageData == null)
-                throw new Exception("Unsupported Image Format",new NotSupportedException());
+                throw new ImageException("Unsupported Image Format",new NotSupportedException());
 
             //Create the image
             IImage image = new Image(imageData);

@@ -52,11 +52,13 @@ namespace SELVEZA.Image
 			// Only .jpg and .tif map to a format here; any other extension yields null and throws
 			// above before this line.
 			byte[] buffer=currentCodecInfo.Encode ( theImage );		
-            // FileMode.Create truncates an existing file; the stream is not in a using block, so
-            // an exception in Write leaves it open.
-            FileStream fileStream2 = new FileStream ( strFileName , FileMode.Create );
-			fileStream2.Write ( buffer , 0 , buffer.Length );
-			fileStream2.Close ( );
+            // FileMode.Create truncates an existing file; the using block closes the stream even
+            // when Write throws.
+            using (FileStream fileStream2 = new FileStream ( strFileName , FileMode.Create ))
+			{
+				fileStream2.Write ( buffer , 0 , buffer.Length );
+				fileStream2.Close ( );
+			}
 			theImage.FileName = strFileName;
 			return true;
 		}

@@ -56,6 +56,51 @@ namespace GelMan.Tests.SelvezaImage
 
         [Theory]
         [InlineData(8)]
+        [InlineData(24)]
+        public void WritesOutsideTheImageAreDropped(int bpp)
+        {
+            IImage image = Pixels.Pattern(bpp, 4, 3);
+            IImage copy = (IImage)image.Clone();
+            // The last write addressed pixel (2, 3); a row equal to the height must not land there.
+            if (bpp == 8)
+                image.SetData(99, 3, 0);
+            else
+            {
+                image.SetRedData(99, 3, 0);
+                image.SetGreenData(99, 0, 4);
+                image.SetBlueData(99, -1, 0);
+            }
+            Pixels.Same(copy, image);
+        }
+
+        [Fact]
+        public void SixteenBitPastedIntoColourKeepsTheTopByte()
+        {
+            IImage grey = Pixels.Pattern(16, 2, 2);
+            IImage rgb = new ImageReader().CreateImage(2, 2, 24, ImageKind.RGB);
+            rgb.Paste(grey, new Rectangle(0, 0, 2, 2));
+            for (int r = 0; r < 2; r++)
+                for (int c = 0; c < 2; c++)
+                {
+                    Assert.Equal(grey.GetData(r, c) >> 8, rgb.GetRedData(r, c));
+                    Assert.Equal(grey.GetData(r, c) >> 8, rgb.GetBlueData(r, c));
+                }
+        }
+
+        [Fact]
+        public void IteratorResetKeepsTheChannelOffsets()
+        {
+            IImage image = new ImageReader().CreateImage(2, 2, 48, ImageKind.RGB);
+            image.SetRedData(1000, 1, 1);
+            image.SetGreenData(2000, 1, 1);
+            ImageDataIterator iterator = new ImageDataIterator((ImageData)image.Data);
+            iterator.Reset();
+            Assert.Equal(1000, Marshal.ReadInt16(iterator.RedDataRef(1, 1)));
+            Assert.Equal(2000, Marshal.ReadInt16(iterator.GreenDataRef(1, 1)));
+        }
+
+        [Theory]
+        [InlineData(8)]
         [InlineData(16)]
         public void ResizeInterpolatesBetweenPixels(int bpp)
         {

@@ -52,6 +52,29 @@ namespace GelMan.Tests.SelvezaImage
             }
         }
 
+        /// <summary>A stream that hands out at most 7 bytes per Read, like a network stream.</summary>
+        private class TrickleStream : MemoryStream
+        {
+            public TrickleStream(byte[] data) : base(data) { }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                return base.Read(buffer, offset, Math.Min(count, 7));
+            }
+        }
+
+        [Fact]
+        public void LoadReadsAWholeStreamInPieces()
+        {
+            IImage image = Pixels.Pattern(16, 5, 3);
+            byte[] buffer;
+            Assert.True(new ImageWriter().Save(image, out buffer, ImageFormat.Tiff));
+            // Left at its end, as after writing the image into it.
+            TrickleStream stream = new TrickleStream(buffer);
+            stream.Position = stream.Length;
+            Pixels.Same(image, new ImageReader().Load(stream));
+        }
+
         [Fact]
         public void LoadRejectsDataThatIsNoImage()
         {

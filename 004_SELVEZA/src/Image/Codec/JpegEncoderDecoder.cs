@@ -55,7 +55,9 @@ namespace SELVEZA.Image.Codec
 		public ImageInfo ReadImageInfo(Stream imageStream)
 		{
 			byte[] imageBuffer = new byte[imageStream.Length];
-			imageStream.Read(imageBuffer, 0, (int)imageStream.Length);
+			int read = 0, count;
+			while (read < imageBuffer.Length && (count = imageStream.Read(imageBuffer, read, imageBuffer.Length - read)) > 0)
+				read += count;
 			// The position is rewound so the same stream can be decoded after the header is read.
 			imageStream.Position = 0;
 
@@ -144,7 +146,9 @@ namespace SELVEZA.Image.Codec
 		public void Decode(Stream imageStream, IImage image)
 		{
 			byte[] buffer = new byte[imageStream.Length];
-			imageStream.Read(buffer, 0, (int)imageStream.Length);
+			int read = 0, count;
+			while (read < buffer.Length && (count = imageStream.Read(buffer, read, buffer.Length - read)) > 0)
+				read += count;
 			Decode(buffer, image);
 		}
 

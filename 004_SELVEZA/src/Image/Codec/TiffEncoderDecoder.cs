@@ -61,7 +61,9 @@ namespace SELVEZA.Image.Codec
 			// The whole stream is read into one array, so the stream must report its Length and
 			// fit in an int-sized buffer.
 			byte[] buffer = new byte[imageStream.Length];
-			imageStream.Read(buffer, 0, (int)imageStream.Length);
+			int read = 0, count;
+			while (read < buffer.Length && (count = imageStream.Read(buffer, read, buffer.Length - read)) > 0)
+				read += count;
 			// Position is set back to the start so the same stream can be passed to Decode
 			// afterwards.
 			imageStream.Position = 0;
@@ -143,9 +145,8 @@ namespace SELVEZA.Image.Codec
 			ImageDesc imageDesc = imageData.ImageDesc;
 
 			IntPtr dataBuffer = IntPtr.Zero;
-			// Zero is passed as the save option, so the Compression property is not used by this
-			// method.
-			int saveDesc = 0;
+			// The Compression property is passed as the save option.
+			int saveDesc = this.compression;
 			// On success the library allocates dataBuffer with a global allocation; it is owned
 			// here and must be freed.
 			int retCode = VictorInvoke.SELVEZAVictor_savetiftobuffer(ref dataBuffer, ref imageDesc, saveDesc);
@@ -170,7 +171,9 @@ namespace SELVEZA.Image.Codec
 		{
 			byte[] buffer = new byte[imageStream.Length];
 			// Unlike ReadImageInfo, the stream position is left at the end after this read.
-			imageStream.Read(buffer, 0, (int)imageStream.Length);
+			int read = 0, count;
+			while (read < buffer.Length && (count = imageStream.Read(buffer, read, buffer.Length - read)) > 0)
+				read += count;
 
 			this.Decode(buffer, image);
 		}
