@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using SELVEZA.Image;
 using SELVEZA.Image.Operations;
@@ -45,6 +46,17 @@ namespace GelMan.Tests.SelvezaImage
         }
 
         [Fact]
+        public void SaturationMapAddedToFromLargerImageTakesItsSize()
+        {
+            int threshold = Pixels.Grey(16, 1, 6);
+            SaturationMap map = new SaturationMap(Pixels.Pattern(16, 9, 3), threshold);
+            IImage larger = Pixels.Pattern(16, 9, 4);
+            Assert.True(map.CreateMap(larger, threshold, false));
+            Assert.Equal(2 * 4, map.Saturation.Length);
+            Assert.True(map.IsPixelSaturated(larger, 0, 0));
+        }
+
+        [Fact]
         public void SixteenBitHistogramGivesAutoLevels()
         {
             ChannelHistogram histogram = new ChannelHistogram(65536);
@@ -63,6 +75,21 @@ namespace GelMan.Tests.SelvezaImage
             Assert.Equal(4, count);
             Assert.Equal(500, histogram.CountAbove(40000));
             Assert.Equal(0, histogram.CountAbove(65536));
+        }
+
+        [Fact]
+        public void HistogramAverageHoldsManyPixelsAtHighLevels()
+        {
+            ChannelHistogram histogram = new ChannelHistogram(65536);
+            histogram[60000] = 40000;
+            Assert.Equal(60000, histogram.Average);
+        }
+
+        [Fact]
+        public void EqualAutoLevelsFindEachOtherInHashSet()
+        {
+            HashSet<AutoLevelsAdjustment> set = new HashSet<AutoLevelsAdjustment> { new AutoLevelsAdjustment(0.01, 0.9) };
+            Assert.True(set.Contains(new AutoLevelsAdjustment(0.01, 0.9)));
         }
 
         [Fact]
@@ -94,6 +121,24 @@ namespace GelMan.Tests.SelvezaImage
             color.SetGamma(2.0, Channels.ImageChannelGreen);
             Assert.Equal(2.0, color.Gamma(Channels.ImageChannelGreen));
             Assert.Equal(1.0, color.Gamma(Channels.ImageChannelRed));
+        }
+
+        [Fact]
+        public void WholeTonalAdjustmentSetsAutoLevelsAndNegativeChange()
+        {
+            TonalAdjustment source = new TonalAdjustment();
+            source.SetAutoLevels(0.02, 0.05);
+            source.NegativeChange = true;
+            ColorTonalAdjustment color = new ColorTonalAdjustment();
+            color.Set(source);
+            Assert.Equal(0.02, color.AutoBlack(Channels.ImageChannelOverall), 6);
+            Assert.Equal(0.05, color.AutoWhite(Channels.ImageChannelOverall), 6);
+            Assert.True(color.NegativeChange(Channels.ImageChannelOverall));
+
+            color = new ColorTonalAdjustment();
+            color.Set(source, Channels.ImageChannelRed);
+            Assert.Equal(0.02, color.AutoBlack(Channels.ImageChannelRed), 6);
+            Assert.True(color.NegativeChange(Channels.ImageChannelRed));
         }
 
         [Fact]

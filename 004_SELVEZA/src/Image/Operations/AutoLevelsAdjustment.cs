@@ -125,9 +125,9 @@ namespace SELVEZA.Image.Operations
 
         public override bool Equals(object obj)
         {
-            // The cast throws for an object of another type, and a null argument fails on the
-            // first field access.
-            AutoLevelsAdjustment compare = (AutoLevelsAdjustment)obj;
+            AutoLevelsAdjustment compare = obj as AutoLevelsAdjustment;
+            if (compare == null)
+                return false;
 
             // check levels
             if (_bEnabled != compare._bEnabled)
@@ -144,9 +144,8 @@ namespace SELVEZA.Image.Operations
 
         public override int GetHashCode()
         {
-            // Equals compares field values but this hash is the reference one, so equal instances
-            // can hash differently in a Hashtable.
-            return base.GetHashCode ();
+            return _bEnabled.GetHashCode() ^ _autoLevelsMode.GetHashCode()
+                ^ _dAutoBlackLevel.GetHashCode() ^ _dAutoWhiteLevel.GetHashCode();
         }
     }
 }

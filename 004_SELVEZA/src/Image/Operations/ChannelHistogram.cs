@@ -185,8 +185,7 @@ namespace SELVEZA.Image.Operations
         {
             get
             {
-                // The setter does not reset the cache, so a count read before bins change stays
-                // old.
+                // Setting a bin through the indexer resets the cache, so the count is taken again.
                 if (_iPixelCount == -1) // Need count ?
                     CountPixels(); // Count pixels represented
 
@@ -273,7 +272,7 @@ namespace SELVEZA.Image.Operations
 
                 double dAverage = 0; // average pixel value accumulator
                 for (int level = 0; level < _iSize; level++)
-                    dAverage += _arrCountTable[level] * level;
+                    dAverage += (double)_arrCountTable[level] * level;
 
                 // An empty histogram divides 0 by 0 in double, giving NaN, and the cast to int
                 // does not throw.
@@ -294,6 +293,7 @@ namespace SELVEZA.Image.Operations
             set
             {
                 _arrCountTable[iIndex] = value;
+                _iPixelCount = -1;
             }
         }
     }

@@ -491,14 +491,12 @@ namespace SELVEZA.Image.Operations
 			if(chan == Channels.ImageChannelOverall)
 			{
 				DistributeAdjustment(adjustment);
-				base.Set(adjustment.Black, adjustment.White, adjustment.Gamma, adjustment.Negative,
-					adjustment.DeviceCorrected);
+				base.Set(adjustment, adjustment.AutoLevelAdjustment, adjustment.NegativeChange);
 			}
 			else
 			{
 				chan = LimitChannelIndex(chan);
-				_arrChannels[(int)chan].Set(adjustment.Black, adjustment.White, adjustment.Gamma, adjustment.Negative,
-					adjustment.DeviceCorrected);
+				_arrChannels[(int)chan].Set(adjustment, adjustment.AutoLevelAdjustment, adjustment.NegativeChange);
 				if(OverallChangeDistributed)
 					LoadOverallFromChannels();
 			}

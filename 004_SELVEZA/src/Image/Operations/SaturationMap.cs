@@ -130,9 +130,9 @@ namespace SELVEZA.Image.Operations
 
 			Int32 saturationByteWidth = ( iWidth + 7) / 8;
 
-      // With reset false and an existing mask, new hits are ORed into the old bits and IsSaturated
-      // keeps its previous value.
-      if (reset || byteArray == null || byteArray.Length == 0)
+      // With reset false and an existing mask of this image's size, new hits are ORed into the old
+      // bits and IsSaturated keeps its previous value.
+      if (reset || byteArray == null || byteArray.Length != saturationByteWidth*iHeight)
       {
         this.isSaturated = false;
 
@@ -223,6 +223,7 @@ namespace SELVEZA.Image.Operations
       if ( result != arraySize )
       {
         this.byteArray = null;
+        this.isSaturated = false;
         return false;
       }
 
@@ -239,9 +240,15 @@ namespace SELVEZA.Image.Operations
 
      FileStream fs = File.Open(fullPath,FileMode.Create);
       BinaryWriter bw = new BinaryWriter(fs);
-      bw.Write((UInt32)byteArray.Length);
-      bw.Write(byteArray);
-      bw.Close();
+      try
+      {
+        bw.Write((UInt32)byteArray.Length);
+        bw.Write(byteArray);
+      }
+      finally
+      {
+        bw.Close();
+      }
 
       return true;
     }

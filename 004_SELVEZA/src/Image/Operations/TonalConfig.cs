@@ -205,7 +205,8 @@ namespace SELVEZA.Image.Operations
 
         public override int GetHashCode()
         {
-            return base.GetHashCode ();
+            // Black and white are left out: TonalAdjustment's Equals skips them under auto levels.
+            return _bDeviceCorrected.GetHashCode() ^ _dGammaAdjust.GetHashCode() ^ _bNegative.GetHashCode();
         }
 
         /// <summary>
