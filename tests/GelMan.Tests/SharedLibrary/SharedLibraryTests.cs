@@ -110,6 +110,8 @@ namespace GelMan.Tests.SharedLibrary
             Assert.Equal(3, matrix.Columns);
             Assert.Equal(new object[] { 0, 7, 8 }, matrix.GetRow(2));
             Assert.Equal(5, matrix.GetData(1, 2));
+            // Cells of other types, and an empty one, come back as they were.
+            matrix.SetRow(0, new object[] { "EtBr", 1.5, null });
 
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
             try
@@ -120,29 +122,7 @@ namespace GelMan.Tests.SharedLibrary
                 Matrix back = (Matrix)new PrivateProfileManager(path).GetProperty("Grid", new Matrix(3, 3));
                 Assert.Equal(new object[] { 0, 7, 8 }, back.GetRow(2));
                 Assert.Equal(5, back.GetData(1, 2));
-            }
-            finally
-            {
-                File.Delete(path);
-            }
-        }
-
-        [Fact]
-        public void MatrixOfTextNumbersAndEmptyCellsRoundTrips()
-        {
-            Matrix matrix = new Matrix(2, 2);
-            matrix.SetData(0, 0, "EtBr");
-            matrix.SetData(0, 1, 1.5);
-            matrix.SetData(1, 0, 3);
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
-            try
-            {
-                PrivateProfileManager writer = new PrivateProfileManager(path);
-                writer.SetProperty("Grid", matrix);
-                writer.Save();
-                Matrix back = (Matrix)new PrivateProfileManager(path).GetProperty("Grid", new Matrix(2, 2));
-                Assert.Equal(new object[] { "EtBr", 1.5 }, back.GetRow(0));
-                Assert.Equal(new object[] { 3, null }, back.GetRow(1));
+                Assert.Equal(new object[] { "EtBr", 1.5, null }, back.GetRow(0));
             }
             finally
             {
